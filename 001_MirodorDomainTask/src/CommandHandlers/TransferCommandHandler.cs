@@ -1,0 +1,98 @@
+using AutoMapper;
+using Mirodor.Domain.Task.Commands;
+using Mirodor.Domain.Task.Enums;
+using Mirodor.Domain.Task.Events;
+using Mirodor.Domain.Task.Models;
+using Mirodor.Domain.Task.Repositories;
+using Mirodor.Domain.Task.SharedServices.Proxies;
+using Mirodor.Infrastructure.Configuration;
+using System;
+using System.Linq;
+using System.Threading;
+
+namespace Mirodor.Domain.Task.CommandHandlers
+{
+    public sealed class TransferCommandHandler : CommandHandler<TransferCommand>
+    {
+        private readonly ICommandBus _commandBus;
+        private readonly INotification _notifications;
+        private readonly IMapper _mapper;
+        private readonly ITaskRepository _taskRepository;
+        private readonly IWarehouseRepository _warehouseRepository;
+        private readonly BarcodeInterpreter _barcodeInterpreter;
+        private readonly BarcodeValidator _barcodeValidator;
+        private readonly StockProxy _stockProxy;
+
+        public TransferCommandHandler(ICommandBus commandBus, INotification notifications, IMapper mapper, ITaskRepository taskRepository, IWarehouseRepository warehouseRepository, BarcodeInterpreter barcodeInterpreter, BarcodeValidator barcodeValidator, StockProxy stockProxy)
+        {
+            _commandBus = commandBus;
+            _notifications = notifications;
+            _mapper = mapper;
+            _taskRepository = taskRepository;
+            _warehouseRepository = warehouseRepository;
+            _barcodeInterpreter = barcodeInterpreter;
+            _barcodeValidator = barcodeValidator;
+            _stockProxy = stockProxy;
+        }
+
+        public override async System.Threading.Tasks.Task Handle(TransferCommand command, CancellationToken cancellationToken)
+        {
+            if (!command.ValidationResult.IsValid) { await _commandBus.Notify(command.ValidationResult, cancellationToken); return; }
+            if (!await _barcodeValidator.Validate(command.Barcode)) { await _commandBus.Notify(nameof(TransferCommand.Barcode), "条码格式不正确", command.Barcode, default, cancellationToken); return; }
+            if (await _taskRepository.HasTask(command.Barcode, default, default)) { await _commandBus.Notify(nameof(TransferCommand.Barcode), "托盘正在执行任务", command.Barcode, default, cancellationToken); return; }
+
+            Cell destination;
+            var pallet = await _barcodeInterpreter.Interpret(command.Barcode);
+            var cell = await _stockProxy.GetCell(command.Barcode);
+
+            if (!cell.HasValue) { await _commandBus.Notify(nameof(TransferCommand.Barcode), "库存不存在", command.Barcode, default, cancellationToken); return; }
+            Cell original = await _warehouseRepository.GetCellById(cell.Value);
+            if (original.State != CellState.Enabled) { await _commandBus.Notify(nameof(TransferCommand.Barcode), "库存位置不合法", command.Barcode, default, cancellationToken); return; }
+            destination = command.Destination switch
+            {
+                Int32 id => await _warehouseRepository.GetCellById(id),
+                Int64 id => await _warehouseRepository.GetCellById((int)id),
+                String name when name.StartsWith("name:") => await _warehouseRepository.GetCellByName(name[5..], command.Warehouse),
+                String tag when tag.StartsWith("device:") => await _warehouseRepository.GetCellByDevice(tag[7..], command.Warehouse),
+                Cell vessel => vessel,
+                _ => default
+            };
+            if (destination?.Warehouse != command.Warehouse || destination.State != CellState.Enabled || !destination.IsEmpty || destination.Pallet?.Contains(pallet) == false || destination.Spec?.Adaptive(await _stockProxy.GetSpec(command.Barcode) ?? original.Spec) == false) { await _commandBus.Notify(nameof(TransferCommand.Destination), "目标位置不正确", command.Destination, default, cancellationToken); return; }
+            command.Timestamp ??= DateTime.Now;
+            var evt = _mapper.Map<TransferExecutingEvent>(command);
+            evt.Original = original;
+            evt.Destination = destination;
+            await _commandBus.Trigger(evt, cancellationToken);
+            if (_notifications.Any()) return;
+
+            await _warehouseRepository.LockCell(original.Id, destination.Id);
+
+            if (!command.Manual)
+            {
+                var avert = new AvertCommand() { Cell = original, Behavior = "Leaving", Priority = command.Priority, Previous = command.Previous, Timestamp = command.Timestamp };
+                await _commandBus.Execute(avert, cancellationToken);
+                if (_notifications.Any()) return;
+                if (avert.Id.HasValue) command.Previous = avert.Id;
+                else
+                {
+                    avert = new AvertCommand() { Cell = destination, Behavior = "Entering", Priority = command.Priority, Previous = command.Previous, Timestamp = command.Timestamp };
+                    await _commandBus.Execute(avert, cancellationToken);
+                    if (_notifications.Any()) return;
+                    if (avert.Id.HasValue) command.Previous = avert.Id;
+                }
+            }
+            var task = _mapper.Map<Models.Task>(command);
+            task.Type = TaskType.Transfer;
+            task.Original = original.Id;
+            task.Destination = destination.Id;
+            this.Output(nameof(TransferCommand.Id), await _taskRepository.CreateTask(task));
+
+            var evt1 = _mapper.Map<TransferSuccessEvent>(command);
+            evt1.Original = original;
+            evt1.Destination = destination;
+            await _commandBus.Trigger(evt1, cancellationToken);
+
+            if (command.Manual && !_notifications.Any()) await _commandBus.Execute(new CompleteCommand { Id = command.Id }, cancellationToken);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Mirodor.Domain.Task.Enums;
+
+public enum CellState
+{
+    Enabled,
+    Selected,
+    Disabled
+}

@@ -1,0 +1,19 @@
+namespace Mirodor.Domain.Task.SharedServices;
+
+public sealed class Complete
+{
+    private readonly ICommandBus _commandBus;
+
+    public Complete(ICommandBus commandBus)
+    {
+        _commandBus = commandBus;
+    }
+
+    /// <summary>
+    /// Sends a CompleteCommand for the id and returns the bus task to the caller.
+    /// </summary>
+    public Task Handler(int id) => _commandBus.Execute(new Commands.CompleteCommand
+    {
+        Id = id
+    }, default);
+}

@@ -1,0 +1,55 @@
+using Mirodor.Domain.Task.Commands;
+using Mirodor.Domain.Task.Repositories;
+
+namespace Mirodor.Domain.Task.SharedServices;
+
+public sealed class SetTaskState
+{
+    private readonly ICommandBus _commandBus;
+    private readonly ITaskRepository _taskRepository;
+
+    public SetTaskState(ICommandBus commandBus, ITaskRepository taskRepository)
+    {
+        _commandBus = commandBus;
+        _taskRepository = taskRepository;
+    }
+
+    /// <summary>
+    /// 通过条码等信息修改状态
+    /// </summary>
+    /// <param name="taskId">任务ID</param>
+    /// <param name="barcode">条码</param>
+    /// <param name="taskState">任务状态</param>
+    /// <param name="message">提示语</param>
+    /// <param name="type">类型</param>
+    /// <returns></returns>
+    public async Task Handler(int taskId,string barcode, string taskState, string message,string type)
+    {
+        // A non-positive id means only the barcode is known, so the task is looked up by it.
+        if (taskId <= 0)
+        {
+
+            // Lookup failures are swallowed. taskId then keeps its non-positive value and the
+            // command is still sent.
+            try
+            {
+                var task = await _taskRepository.GetTaskByBarcode(barcode);
+                if (task != null)
+                {
+
+                    taskId = task.Id;
+                }
+
+            }
+            catch
+            { }
+        }
+        await _commandBus.Execute(new SetTaskStateCommand
+        {
+            Id = taskId,
+            State = taskState,
+            Message = message,
+            Type = type
+        });
+    }
+}

@@ -1,0 +1,9 @@
+using AutoMapper;
+using Mirodor.Infrastructure.Database.Repository.Default.Entities;
+
+namespace Mirodor.Application.Query
+{
+    public partial class AutoMapper: Profile
+    {
+    }
+}
