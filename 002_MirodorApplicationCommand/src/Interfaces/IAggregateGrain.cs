@@ -10,10 +10,17 @@ namespace Mirodor.Application.Command.Interfaces
     /// <summary>
     /// 库存聚合的 Orleans Grain 接口：覆盖入库 / 出库 / 盘点 / 组合 / 扫描入库 / 任务调度等
     /// 基础库存与任务域的核心操作。
+    /// Single grain for stock, task and WCS commands; WcsService reaches it with Guid.Empty as key.
+    /// Callers in this layer treat a null Failure as success and any other value as an
+    /// interruption.
     /// </summary>
     public interface IAggregateGrain : IGrainWithGuidKey
     {
-        /// <summary>入库</summary>
+        /// <summary>
+        /// These stock members repeat IStockGrain's signatures one for one, so a change to either
+        /// belongs in both.
+        /// </summary>
+        /// <remarks>入库</remarks>
         Task<Failure> Inbound(InboundCommand command);
 
         /// <summary>出库</summary>
@@ -74,7 +81,9 @@ namespace Mirodor.Application.Command.Interfaces
 
         Task<Failure> SetRollTask(SetRollTaskCommand command);
 
-        /// <summary>SetTaskState</summary>
+        /// <summary>
+        /// WcsService calls this to mark a task failed after a rejected output sync.
+        /// </summary>
         Task<Failure> SetTaskState(SetTaskStateCommand command);
 
         Task<Failure> CallDelete(CallDeleteCommand command);
@@ -87,7 +96,10 @@ namespace Mirodor.Application.Command.Interfaces
         /// <summary>自动出库</summary>
         Task<Failure> AutoPalletOut(AutoPalletOutCommand command);
 
-        /// <summary>AcceptInputCommand</summary>
+        /// <summary>
+        /// Returns the command's fallback alongside the failure; WcsService feeds each non-null
+        /// fallback back into this same method.
+        /// </summary>
         Task<(AcceptInputCommand, Failure failure)> AcceptInput(AcceptInputCommand command);
 
         /// <summary>SyncOutputCommand</summary>

@@ -7,6 +7,8 @@ namespace Mirodor.Application.Command.Interfaces
 {
     /// <summary>
     /// 库存的 Orleans Grain 接口：入库 / 出库 / 盘点 / 组合 / 扫描入库等库存操作。
+    /// Grain form of the stock commands. Its signatures match the stock members of IAggregateGrain
+    /// and should change with them. Tuple results carry a value beside the Failure.
     /// </summary>
     public interface IStockGrain : IGrainWithGuidKey
     {
