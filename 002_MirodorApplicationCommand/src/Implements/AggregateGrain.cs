@@ -13,6 +13,7 @@ using Mirodor.Domain.Wcs.Commands;
 using Orleans;
 using System;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 
 namespace Mirodor.Application.Command.Implements
 {
@@ -102,7 +103,7 @@ namespace Mirodor.Application.Command.Implements
         public Task<(int, Failure)> ApplyOut(ApplyOutCommand command) =>
             GrainFactory.GetGrain<ITaskGrain>(Guid.NewGuid()).ApplyOut(command);
 
-        public Task<(int taskId, Failure)> PalletOut(PalletOutCommand command) =>
+        public Task<(int, Failure)> PalletOut(PalletOutCommand command) =>
             GrainFactory.GetGrain<ITaskGrain>(Guid.NewGuid()).PalletOut(command);
 
         public Task<(string, Failure)> PreApplyOut(PreApplyOutCommand command) =>

@@ -3,6 +3,7 @@ using Mirodor.Application.Command.Interfaces;
 using Mirodor.Application.Command.ViewModels;
 using Mirodor.Domain;
 using Mirodor.Domain.Message.Commands;
+using Task = System.Threading.Tasks.Task;
 
 namespace Mirodor.Application.Command.Implements;
 

@@ -3,6 +3,7 @@ using Mirodor.Application.Command.Interfaces;
 using Mirodor.Application.Command.ViewModels;
 using Mirodor.Domain.Stock.Commands;
 using Mirodor.Domain.Stock.Models;
+using Batch = Mirodor.Application.Command.ViewModels.Batch;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Orleans;

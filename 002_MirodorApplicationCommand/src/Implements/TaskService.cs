@@ -220,7 +220,7 @@ namespace Mirodor.Application.Command.Implements
         }
 
         public async Task<(string resultCode, Failure Failure)> AgvApplyOut(string requestNo, string code, Batch batch,
-            string qty, string postUser, string targetNo)
+            string qty, string targetNo, string postUser)
         {
             var stopwatch = new Stopwatch();
 

@@ -145,7 +145,7 @@ namespace Mirodor.Application.Command.Implements
                             // A TaskState failure of AgvFail or WmsResultFail becomes the task's
                             // own state; any other failure marks the task Fail. Both are sent
                             // through the grain with type TaskWcs.
-                            if (result.PropertyName == "TaskState" && (result.AttemptedValue == "AgvFail" || result.AttemptedValue == "WmsResultFail"))
+                            if (result.PropertyName == "TaskState" && (Equals(result.AttemptedValue, "AgvFail") || Equals(result.AttemptedValue, "WmsResultFail")))
                             {
                                 var errorCommand = new Domain.Task.Commands.SetTaskStateCommand();
                                 errorCommand.Id = item.Task;

@@ -46,16 +46,16 @@ namespace Mirodor.Application.Command.Interfaces
         Task<Failure> BatchReFeedback(BatchReFeedbackCommand command);
 
         /// <summary>InfeedCommand</summary>
-        Task<(int TaskID, Failure failure)> Infeed(InfeedCommand command);
+        Task<(int Id, Failure Failure)> Infeed(InfeedCommand command);
 
         /// <summary>OutFeedCommand</summary>
-        Task<(int TaskID, Failure failure)> Outfeed(OutfeedCommand command);
+        Task<(int Id, Failure Failure)> Outfeed(OutfeedCommand command);
 
         /// <summary>TransferCommand</summary>
-        Task<(int TaskID, Failure failure)> Transfer(TransferCommand command);
+        Task<(int Id, Failure Failure)> Transfer(TransferCommand command);
 
         /// <summary>BypassCommand</summary>
-        Task<(int TaskID, Failure failure)> Bypass(BypassCommand command);
+        Task<(int Id, Failure Failure)> Bypass(BypassCommand command);
 
         /// <summary>执行任务</summary>
         Task<Failure> Execute(ExecuteCommand command);
@@ -70,10 +70,10 @@ namespace Mirodor.Application.Command.Interfaces
         Task<Failure> Block(BlockCommand command);
 
         /// <summary>ApplyOutCommand</summary>
-        Task<(int TaskID, Failure failure)> ApplyOut(ApplyOutCommand command);
+        Task<(int Id, Failure Failure)> ApplyOut(ApplyOutCommand command);
 
         /// <summary>PalletOutCommand</summary>
-        Task<(int TaskID, Failure failure)> PalletOut(PalletOutCommand command);
+        Task<(int Id, Failure Failure)> PalletOut(PalletOutCommand command);
 
         Task<(string TransportOrder, Failure failure)> PreApplyOut(PreApplyOutCommand command);
 

@@ -15,28 +15,28 @@ namespace Mirodor.Application.Command.Interfaces
         /// </summary>
         /// <param name="task">任务</param>
         /// <returns></returns>
-        Task<(int id, Failure failure)> Infeed(Task task);
+        Task<(int Id, Failure Failure)> Infeed(Task task);
 
         /// <summary>
         /// 出库
         /// </summary>
         /// <param name="task">任务</param>
         /// <returns></returns>
-        Task<(int id, Failure failure)> Outfeed(Task task);
+        Task<(int Id, Failure Failure)> Outfeed(Task task);
 
         /// <summary>
         /// 移库
         /// </summary>
         /// <param name="task">任务</param>
         /// <returns></returns>
-        Task<(int id, Failure failure)> Transfer(Task task);
+        Task<(int Id, Failure Failure)> Transfer(Task task);
 
         /// <summary>
         /// 直达
         /// </summary>
         /// <param name="task">直达指令</param>
         /// <returns></returns>
-        Task<(int id, Failure failure)> Bypass(Task task);
+        Task<(int Id, Failure Failure)> Bypass(Task task);
 
         /// <summary>
         /// 执行
@@ -73,7 +73,7 @@ namespace Mirodor.Application.Command.Interfaces
         /// <param name="cells">库位码集合</param>
         /// <param name="celltag">库位类型</param>
         /// <returns></returns>
-        Task<(IEnumerable<bool?> IsChanged, Failure failure)> Disable(int warehouse, IEnumerable<string> cells, string celltag);
+        Task<(IEnumerable<bool?> States, Failure Failure)> Disable(int warehouse, IEnumerable<string> cells, string celltag);
 
         /// <summary>
         /// 启用库位
@@ -81,16 +81,16 @@ namespace Mirodor.Application.Command.Interfaces
         /// <param name="warehouse">仓库</param>
         /// <param name="cells">库位码集合</param>
         /// <returns></returns>
-        Task<(IEnumerable<bool?> IsChanged, Failure failure)> Enable(int warehouse, IEnumerable<string> cells);
+        Task<(IEnumerable<bool?> States, Failure Failure)> Enable(int warehouse, IEnumerable<string> cells);
 
         /// <summary>
         /// 申请出库
         /// </summary>
         /// <param name="task">出库指令</param>
         /// <returns></returns>
-        Task<(int id, Failure failure)> ApplyOut(Task task);
+        Task<(int Id, Failure Failure)> ApplyOut(Task task);
 
-        Task<(int id, Failure failure)> PalletOut(Task task);
+        Task<(int Id, Failure Failure)> PalletOut(Task task);
 
         /// <summary>
         /// AGV 申请出库
@@ -101,7 +101,7 @@ namespace Mirodor.Application.Command.Interfaces
         /// <param name="qty">申请数量</param>
         /// <param name="slTarget">槽道口</param>
         /// <returns></returns>
-        Task<(string flowNo, Failure failure)> AgvApplyOut(string requestNo, string code, Batch batch,
+        Task<(string resultCode, Failure Failure)> AgvApplyOut(string requestNo, string code, Batch batch,
             string qty, string slTarget, string postUser);
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace Mirodor.Application.Command.Interfaces
         /// </summary>
         /// <param name="id">任务号</param>
         /// <returns></returns>
-        Task<(string requestNo, Failure failure)> ReuploadHiWMS(int id);
+        Task<(string Message, Failure Failure)> ReuploadHiWMS(int id);
 
         /// <summary>
         /// 紧急控制站操作
@@ -120,11 +120,11 @@ namespace Mirodor.Application.Command.Interfaces
         /// <returns></returns>
         Task<Failure> Emergency(string stationCode, string stationModel, int @operator);
 
-        Task<(string requestNo, Failure failure)> SetRollTaskByLocalComplete(int id, int @operator);
+        Task<(string Message, Failure Failure)> SetRollTaskByLocalComplete(int id, int @operator);
 
-        Task<(int id, Failure failure)> RecompleteForNoAgv(Task task);
+        Task<(int Id, Failure Failure)> RecompleteForNoAgv(Task task);
 
-        Task<(int id, Failure failure)> RecompleteForNoHiwms(Task task);
+        Task<(int Id, Failure Failure)> RecompleteForNoHiwms(Task task);
 
         Task<Failure> CallDelete(int id);
 

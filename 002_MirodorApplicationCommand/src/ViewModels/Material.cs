@@ -2,7 +2,7 @@ using Infrastructure = Mirodor.Infrastructure.Configuration;
 
 namespace Mirodor.Application.Command.ViewModels
 {
-    public sealed class Material : Infrastructure.MaterialProperty
+    public sealed class Material : Mirodor.Infrastructure.Configuration.MaterialProperty
     {
         public int Id { get; set; }
 
