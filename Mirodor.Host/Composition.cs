@@ -1,4 +1,6 @@
+using Mirodor.Infrastructure.Configuration.IExtensions;
 using Mirodor.Infrastructure.Database;
+using Mirodor.Infrastructure.Database.Repository.Default;
 
 namespace Mirodor.Host;
 
@@ -10,6 +12,7 @@ public static class Composition
     public static void AddMirodor(IServiceCollection services, IConfiguration configuration)
     {
         services.AddScoped<IDefaultDb>(_ => new DefaultDb(configuration.GetConnectionString("Default")));
+        services.AddConfiguration();
 
         // 各层的 DependencyInjection 经反射创建：Register.AddDomain 以调用方程序集识别领域，构造函数不可被内联到这里。
         foreach (var type in new[]

@@ -1,0 +1,15 @@
+namespace Mirodor.Infrastructure.Database
+{
+    /// <summary>
+    /// 读锁提示（MariaDB 不需要提示，仅接受）
+    /// </summary>
+    public enum Lock
+    {
+        NoLock,
+        Nolock = NoLock,
+        ReadUncommitted,
+        READ_UNCOMMITTED = ReadUncommitted,
+        TABLOCK,
+        WITH_UR
+    }
+}

@@ -1,0 +1,21 @@
+namespace Mirodor.Infrastructure.Database.Repository.Default.Entities
+{
+    /// <summary>
+    /// 消息（表 T_SYS_MESSAGE）
+    /// </summary>
+    public class T_SYS_MESSAGE
+    {
+        public int MESSAGE_ID { get; set; }
+
+        public string MESSAGE_SUBJECT { get; set; }
+
+        public string MESSAGE_CONTENT { get; set; }
+
+        public int? MESSAGE_SOURCE { get; set; }
+
+        /// <summary>推送给用户</summary>
+        public bool? MESSAGE_FLAG { get; set; }
+
+        public DateTime? MESSAGE_TIME { get; set; }
+    }
+}

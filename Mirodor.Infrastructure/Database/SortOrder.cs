@@ -1,0 +1,15 @@
+namespace Mirodor.Infrastructure.Database
+{
+    /// <summary>
+    /// 排序方向
+    /// </summary>
+    public enum SortOrder
+    {
+        Asc = 0,
+        Desc = 1,
+        ASC = Asc,
+        DESC = Desc,
+        Ascending = Asc,
+        Descending = Desc
+    }
+}
