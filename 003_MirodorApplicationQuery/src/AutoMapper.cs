@@ -1,9 +1,241 @@
 using AutoMapper;
 using Mirodor.Infrastructure.Database.Repository.Default.Entities;
+using Mirodor.Infrastructure.Utilities;
 
 namespace Mirodor.Application.Query
 {
     public partial class AutoMapper: Profile
     {
+        /// <summary>
+        /// 实体到视图模型；成员逐一映射到列，Sort 据此把视图模型属性名找回列
+        /// </summary>
+        public AutoMapper()
+        {
+            AllowNullCollections = true;
+
+            CreateMap<T_GOODS_CLASS, ViewModels.Category>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.CLASS_ID))
+                .ForMember(d => d.Parent, o => o.MapFrom(s => s.CLASS_PARENT_ID))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.CLASS_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.CLASS_NAME));
+            CreateMap<T_GOODS_MAIN, ViewModels.Material>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.GOODS_ID))
+                .ForMember(d => d.Category, o => o.MapFrom(s => s.CLASS_ID))
+                .ForMember(d => d.Group, o => o.MapFrom(s => s.TYPE_ID))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.GOODS_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.GOODS_NAME));
+            CreateMap<V_GOODS_SAFETY, ViewModels.Safety>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.SAFETY_ID))
+                .ForMember(d => d.Material, o => o.MapFrom(s => s.GOODS_ID))
+                .ForMember(d => d.Category, o => o.MapFrom(s => s.CLASS_ID))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.GOODS_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.GOODS_NAME))
+                .ForMember(d => d.Quantity, o => o.Ignore())
+                .ForMember(d => d.LowerLimit, o => o.MapFrom(s => s.LOWER_LIMIT))
+                .ForMember(d => d.UpperLimit, o => o.MapFrom(s => s.UPPER_LIMIT));
+            CreateMap<V_STORAGE_SAFETY, ViewModels.Safety>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.SAFETY_ID))
+                .ForMember(d => d.Material, o => o.MapFrom(s => s.GOODS_ID))
+                .ForMember(d => d.Category, o => o.MapFrom(s => s.CLASS_ID))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.GOODS_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.GOODS_NAME))
+                .ForMember(d => d.Quantity, o => o.MapFrom(s => s.STORAGE_QUANTITY))
+                .ForMember(d => d.LowerLimit, o => o.MapFrom(s => s.LOWER_LIMIT))
+                .ForMember(d => d.UpperLimit, o => o.MapFrom(s => s.UPPER_LIMIT));
+
+            CreateMap<T_PLAN_TYPE, ViewModels.Ordtyp>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.TYPE_ID))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.TYPE_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.TYPE_NAME));
+            CreateMap<T_PLAN_FLOW, ViewModels.Flow>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.FLOW_ID))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.FLOW_NAME))
+                .ForMember(d => d.Nodes, o => o.Ignore())
+                .ForMember(d => d.Paths, o => o.Ignore());
+            CreateMap<T_PLAN_FLOW_NODE, ViewModels.Flow.Node>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.NODE_ID))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.NODE_NAME))
+                .ForMember(d => d.Type, o => o.MapFrom(s => s.NODE_TYPE))
+                .ForMember(d => d.Enter, o => o.MapFrom(s => s.NODE_ENTER))
+                .ForMember(d => d.Alive, o => o.MapFrom(s => s.NODE_ALIVE))
+                .ForMember(d => d.Detail, o => o.MapFrom(s => JsonHelper.Deserialize<IDictionary<int, string[][]>>(s.NODE_DETAIL)));
+            CreateMap<T_PLAN_FLOW_PATH, ViewModels.Flow.Path>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.PATH_ID))
+                .ForMember(d => d.Source, o => o.MapFrom(s => s.PATH_SOURCE))
+                .ForMember(d => d.Target, o => o.MapFrom(s => s.PATH_TARGET))
+                .ForMember(d => d.Label, o => o.MapFrom(s => s.PATH_LABEL));
+            CreateMap<T_PLAN_MAIN, ViewModels.Order>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.PLAN_ID))
+                .ForMember(d => d.Type, o => o.MapFrom(s => s.PLAN_TYPE))
+                .ForMember(d => d.Flow, o => o.MapFrom(s => s.PLAN_FLOW))
+                .ForMember(d => d.Node, o => o.MapFrom(s => s.PLAN_NODE))
+                .ForMember(d => d.State, o => o.MapFrom(s => s.PLAN_STATUS))
+                .ForMember(d => d.No, o => o.MapFrom(s => s.PLAN_CODE))
+                .ForMember(d => d.Creater, o => o.MapFrom(s => s.PLAN_CREATER))
+                .ForMember(d => d.CreateTime, o => o.MapFrom(s => s.PLAN_CREATE_TIME))
+                .ForMember(d => d.Action, o => o.Ignore())
+                .ForMember(d => d.LineId, o => o.Ignore())
+                .ForMember(d => d.Material, o => o.Ignore())
+                .ForMember(d => d.Code, o => o.Ignore())
+                .ForMember(d => d.Name, o => o.Ignore())
+                .ForMember(d => d.Batch, o => o.Ignore())
+                .ForMember(d => d.Quantity, o => o.Ignore())
+                .ForMember(d => d.Executing, o => o.Ignore())
+                .ForMember(d => d.Finished, o => o.Ignore());
+            CreateMap<V_PLAN_LIST, ViewModels.Order>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.PLAN_ID))
+                .ForMember(d => d.Type, o => o.MapFrom(s => s.PLAN_TYPE))
+                .ForMember(d => d.Flow, o => o.MapFrom(s => s.PLAN_FLOW))
+                .ForMember(d => d.Node, o => o.MapFrom(s => s.PLAN_NODE))
+                .ForMember(d => d.State, o => o.MapFrom(s => s.PLAN_STATUS))
+                .ForMember(d => d.No, o => o.MapFrom(s => s.PLAN_CODE))
+                .ForMember(d => d.Creater, o => o.MapFrom(s => s.PLAN_CREATER))
+                .ForMember(d => d.CreateTime, o => o.MapFrom(s => s.PLAN_CREATE_TIME))
+                .ForMember(d => d.Action, o => o.Ignore())
+                .ForMember(d => d.LineId, o => o.MapFrom(s => s.PLAN_LIST_ID))
+                .ForMember(d => d.Material, o => o.MapFrom(s => s.GOODS_ID))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.GOODS_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.GOODS_NAME))
+                .ForMember(d => d.Batch, o => o.MapFrom(s => s.GOODS_BATCH_NO))
+                .ForMember(d => d.Quantity, o => o.MapFrom(s => s.PLAN_LIST_QUANTITY))
+                .ForMember(d => d.Executing, o => o.MapFrom(s => s.PLAN_LIST_EXECUTING))
+                .ForMember(d => d.Finished, o => o.MapFrom(s => s.PLAN_LIST_FINISHED));
+
+            CreateMap<V_STORAGE_LIST, ViewModels.Stock>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.STORAGE_LIST_ID))
+                .ForMember(d => d.Area, o => o.MapFrom(s => s.AREA_ID))
+                .ForMember(d => d.Category, o => o.MapFrom(s => s.CLASS_ID))
+                .ForMember(d => d.Barcode, o => o.MapFrom(s => s.STOCK_BARCODE))
+                .ForMember(d => d.Cell, o => o.MapFrom(s => s.CELL_NAME))
+                .ForMember(d => d.Laneway, o => o.MapFrom(s => s.CELL_LANEWAY))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.GOODS_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.GOODS_NAME))
+                .ForMember(d => d.Batch, o => o.MapFrom(s => s.GOODS_BATCH_NO))
+                .ForMember(d => d.Quantity, o => o.MapFrom(s => s.QTY))
+                .ForMember(d => d.QualityState, o => o.MapFrom(s => s.GOODS_QC_STATE))
+                .ForMember(d => d.MaterialAgeStatus, o => o.MapFrom(s => s.GOODS_AGE_STATUS))
+                .ForMember(d => d.InboundTime, o => o.MapFrom(s => s.INBOUND_TIME))
+                .ForMember(d => d.InventoryTime, o => o.MapFrom(s => s.INVENTORY_TIME))
+                .ForMember(d => d.ManufacturingDate, o => o.MapFrom(s => s.GOODS_MFG))
+                .ForMember(d => d.Overdue, o => o.MapFrom(s => s.OVERDUE_TIME))
+                .ForMember(d => d.Enabled, o => o.MapFrom(s => s.STORAGE_LIST_FLAG))
+                .ForMember(d => d.Remark, o => o.MapFrom(s => s.STORAGE_LIST_REMARK))
+                .ForMember(d => d.Supplier, o => o.MapFrom(s => s.GOODS_SUPPLIER))
+                .ForMember(d => d.WorkorderNo, o => o.MapFrom(s => s.WORKORDER_NO))
+                .ForMember(d => d.Bill, o => o.MapFrom(s => s.GOODS_BILL_NO));
+            CreateMap<V_RECORD_LIST, ViewModels.Record>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.RECORD_ID))
+                .ForMember(d => d.Transaction, o => o.MapFrom(s => s.RECORD_TYPE))
+                .ForMember(d => d.Barcode, o => o.MapFrom(s => s.STOCK_BARCODE))
+                .ForMember(d => d.Category, o => o.MapFrom(s => s.CLASS_ID))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.GOODS_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.GOODS_NAME))
+                .ForMember(d => d.Batch, o => o.MapFrom(s => s.GOODS_BATCH_NO))
+                .ForMember(d => d.Quantity, o => o.MapFrom(s => s.QTY))
+                .ForMember(d => d.StartArea, o => o.MapFrom(s => s.START_AREA_ID))
+                .ForMember(d => d.EndArea, o => o.MapFrom(s => s.END_AREA_ID))
+                .ForMember(d => d.Original, o => o.MapFrom(s => s.START_CELL_NAME))
+                .ForMember(d => d.Destination, o => o.MapFrom(s => s.END_CELL_NAME))
+                .ForMember(d => d.BeginTime, o => o.MapFrom(s => s.BEGIN_TIME))
+                .ForMember(d => d.EndTime, o => o.MapFrom(s => s.END_TIME))
+                .ForMember(d => d.Bill, o => o.MapFrom(s => s.GOODS_BILL_NO))
+                .ForMember(d => d.SlTarget, o => o.MapFrom(s => s.SlTarget))
+                .ForMember(d => d.OrderInfo, o => o.MapFrom(s => s.OrderInfo));
+            CreateMap<V_MANAGE_MAIN, ViewModels.Task>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.MANAGE_ID))
+                .ForMember(d => d.Type, o => o.MapFrom(s => s.MANAGE_TYPE))
+                .ForMember(d => d.State, o => o.MapFrom(s => s.MANAGE_STATUS))
+                .ForMember(d => d.Barcode, o => o.MapFrom(s => s.STOCK_BARCODE))
+                .ForMember(d => d.StartArea, o => o.MapFrom(s => s.START_AREA_ID))
+                .ForMember(d => d.EndArea, o => o.MapFrom(s => s.END_AREA_ID))
+                .ForMember(d => d.Original, o => o.MapFrom(s => s.START_CELL_NAME))
+                .ForMember(d => d.Destination, o => o.MapFrom(s => s.END_CELL_NAME))
+                .ForMember(d => d.QualityState, o => o.MapFrom(s => s.GOODS_QC_STATE))
+                .ForMember(d => d.Priority, o => o.MapFrom(s => s.MANAGE_PRIORITY))
+                .ForMember(d => d.BeginTime, o => o.MapFrom(s => s.BEGIN_TIME))
+                .ForMember(d => d.RequestNo, o => o.MapFrom(s => s.REQUEST_NO))
+                .ForMember(d => d.Remark, o => o.MapFrom(s => s.MANAGE_REMARK));
+            CreateMap<V_IO_CONTROL, ViewModels.Instruction>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.CONTROL_ID))
+                .ForMember(d => d.Warehouse, o => o.MapFrom(s => s.CONTROL_WAREHOUSE))
+                .ForMember(d => d.Direction, o => o.MapFrom(s => s.CONTROL_DIRECTION))
+                .ForMember(d => d.Function, o => o.MapFrom(s => s.CONTROL_FUNCTION))
+                .ForMember(d => d.Device, o => o.MapFrom(s => s.CONTROL_DEVICE))
+                .ForMember(d => d.Barcode, o => o.MapFrom(s => s.STOCK_BARCODE))
+                .ForMember(d => d.Status, o => o.MapFrom(s => s.CONTROL_STATUS))
+                .ForMember(d => d.BeginTime, o => o.MapFrom(s => s.BEGIN_TIME))
+                .ForMember(d => d.EndTime, o => o.MapFrom(s => s.END_TIME));
+
+            CreateMap<T_INTERFACE_RECORD, ViewModels.InterfaceRecord>();
+            CreateMap<V_API_RECORD, ViewModels.ApiRecord>();
+            CreateMap<T_ERROR_FEEDBACK, ViewModels.ErrFeedback>();
+
+            CreateMap<T_SYS_BLACKLIST, ViewModels.Blacklist>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.BLACKLIST_ID))
+                .ForMember(d => d.Address, o => o.MapFrom(s => s.BLACKLIST_ADDRESS))
+                .ForMember(d => d.Remark, o => o.MapFrom(s => s.BLACKLIST_REMARK))
+                .ForMember(d => d.CreateTime, o => o.MapFrom(s => s.CREATE_TIME));
+            CreateMap<T_SYS_USER, ViewModels.User>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.USER_ID))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.USER_NAME))
+                .ForMember(d => d.Account, o => o.MapFrom(s => s.USER_ACCOUNT))
+                .ForMember(d => d.Avatar, o => o.MapFrom(s => s.USER_AVATAR))
+                .ForMember(d => d.Role, o => o.Ignore());
+            CreateMap<T_SYS_MENU, ViewModels.Menu>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.MENU_ID))
+                .ForMember(d => d.Parent, o => o.MapFrom(s => s.MENU_PARENT_ID))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.MENU_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.MENU_NAME))
+                .ForMember(d => d.Path, o => o.MapFrom(s => s.MENU_PATH))
+                .ForMember(d => d.Icon, o => o.MapFrom(s => s.MENU_ICON));
+            CreateMap<V_SYS_MESSAGE, ViewModels.Message>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.MESSAGE_ID))
+                .ForMember(d => d.Subject, o => o.MapFrom(s => s.MESSAGE_SUBJECT))
+                .ForMember(d => d.Content, o => o.MapFrom(s => s.MESSAGE_CONTENT))
+                .ForMember(d => d.Source, o => o.MapFrom(s => s.MESSAGE_SOURCE))
+                .ForMember(d => d.Flag, o => o.MapFrom(s => s.READ_FLAG))
+                .ForMember(d => d.Time, o => o.MapFrom(s => s.MESSAGE_TIME));
+
+            CreateMap<T_WH_WAREHOUSE, ViewModels.Warehouse>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.WAREHOUSE_ID))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.WAREHOUSE_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.WAREHOUSE_NAME))
+                .ForMember(d => d.Enabled, o => o.MapFrom(s => s.WAREHOUSE_FLAG))
+                .ForMember(d => d.Remark, o => o.MapFrom(s => s.WAREHOUSE_REMARK));
+            CreateMap<T_WH_AREA, ViewModels.Area>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.AREA_ID))
+                .ForMember(d => d.Warehouse, o => o.MapFrom(s => s.WAREHOUSE_ID))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.AREA_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.AREA_NAME))
+                .ForMember(d => d.Type, o => o.MapFrom(s => s.AREA_TYPE))
+                .ForMember(d => d.Enabled, o => o.MapFrom(s => s.AREA_FLAG))
+                .ForMember(d => d.Remark, o => o.MapFrom(s => s.AREA_REMARK));
+            CreateMap<T_WH_CELL, ViewModels.Cell>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.CELL_ID))
+                .ForMember(d => d.Warehouse, o => o.MapFrom(s => s.WAREHOUSE_ID))
+                .ForMember(d => d.Area, o => o.MapFrom(s => s.AREA_ID))
+                .ForMember(d => d.Type, o => o.MapFrom(s => s.CELL_TYPE))
+                .ForMember(d => d.Code, o => o.MapFrom(s => s.CELL_CODE))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.CELL_NAME))
+                .ForMember(d => d.Laneway, o => o.MapFrom(s => s.CELL_LANEWAY))
+                .ForMember(d => d.Row, o => o.MapFrom(s => s.CELL_ROW))
+                .ForMember(d => d.Column, o => o.MapFrom(s => s.CELL_COLUMN))
+                .ForMember(d => d.Tier, o => o.MapFrom(s => s.CELL_TIER))
+                .ForMember(d => d.Deep, o => o.MapFrom(s => s.CELL_DEEP))
+                .ForMember(d => d.In, o => o.MapFrom(s => s.CELL_IN))
+                .ForMember(d => d.Out, o => o.MapFrom(s => s.CELL_OUT))
+                .ForMember(d => d.State, o => o.MapFrom(s => s.RUN_STATUS))
+                .ForMember(d => d.Status, o => o.MapFrom(s => s.CELL_STATUS))
+                .ForMember(d => d.Lock, o => o.MapFrom(s => s.LOCK_STATUS))
+                .ForMember(d => d.Tag, o => o.MapFrom(s => s.CELL_TAG));
+            CreateMap<T_WH_EMERGENCY, ViewModels.EmergencyStation>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.EMERGENCY_ID))
+                .ForMember(d => d.StationCode, o => o.MapFrom(s => s.STATION_CODE))
+                .ForMember(d => d.StationName, o => o.MapFrom(s => s.STATION_NAME))
+                .ForMember(d => d.StationModel, o => o.MapFrom(s => s.STATION_MODEL))
+                .ForMember(d => d.StationStatus, o => o.MapFrom(s => s.STATION_STATUS))
+                .ForMember(d => d.Inout, o => o.MapFrom(s => s.STATION_INOUT))
+                .ForMember(d => d.UpdateTime, o => o.MapFrom(s => s.UPDATE_TIME));
+        }
     }
 }

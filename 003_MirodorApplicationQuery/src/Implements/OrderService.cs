@@ -29,7 +29,7 @@ public sealed class OrderService : IOrderService
       .Select()
   );
 
-  public async Task<IEnumerable<string>> GetActionList() => await Task.FromResult(new[] { "edit", "goto", "cancel", "finish", "inbound", "outbound" });
+  public async Task<IEnumerable<string>> GetActionList() => await System.Threading.Tasks.Task.FromResult(new[] { "edit", "goto", "cancel", "finish", "inbound", "outbound" });
 
   public async Task<IEnumerable<Flow>> GetFlowList()
   {

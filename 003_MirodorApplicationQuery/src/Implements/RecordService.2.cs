@@ -54,11 +54,40 @@ public sealed partial class RecordService : IRecordService
         return schema;
     }
 
+    /// <summary>
+    /// 统计周期的DATE_FORMAT格式（带引号），日：当天，周：周一，月：月初
+    /// </summary>
+    private static string getDATEFORMATquery(string statisticsType) => statisticsType switch
+    {
+        "week" => "'%x%v Monday'",
+        "month" => "'%Y-%m-01'",
+        _ => "'%Y-%m-%d'"
+    };
+
+    /// <summary>
+    /// 与getDATEFORMATquery对应的STR_TO_DATE格式（不带引号）
+    /// </summary>
+    private static string getSTRquery(string statisticsType) => statisticsType == "week" ? "%x%v %W" : "%Y-%m-%d";
+
+    /// <summary>
+    /// 请求时间范围、自动/人工上架、时段的查询条件，以and开头、空格结尾
+    /// </summary>
+    private static string createTimeWhereQuery(DateTime requestTimeFrom, DateTime requestTimeTo, bool bAC, TimeSpan pickTimeFrom, TimeSpan pickTimeTo) =>
+        $" and r.REQUEST_TIME >= '{requestTimeFrom:yyyy-MM-dd HH:mm:ss}' and r.REQUEST_TIME <= '{requestTimeTo:yyyy-MM-dd HH:mm:ss}'" +
+        $" and r.CHECK_SINGLE = '{(bAC ? "1" : "0")}'" +
+        $" and TIME(r.REQUEST_TIME) between '{pickTimeFrom:hh\\:mm\\:ss}' and '{pickTimeTo:hh\\:mm\\:ss}' ";
+
     #region 内部类
-    private class RecordStatisticsData
+    public class RecordStatisticsData
     {
         public string Name { get; set; } = default!;
         public int[] Data { get; set; } = default!;
+        public string Date { get; set; }
+        public int CountBatch { get; set; }
+        public int CountSingle { get; set; }
+        public int Count { get; set; }
+        public int ErrorCount { get; set; }
+        public int SpareCount { get; set; }
     }
     #endregion
 }

@@ -89,7 +89,7 @@ namespace Mirodor.Application.Query.Implements
                     result.Data = new int[xDates.Count];
                     for (var i = 0; i < xDates.Count; i++)
                     {
-                        var value = data.Where(r => r.name == xDates[i]);
+                        var value = data.Where(r => r.type == n.type && r.name == xDates[i]);
                         if (value.Count() > 0)
                         {
                             if (value.First().value != null)

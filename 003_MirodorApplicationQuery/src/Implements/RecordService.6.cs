@@ -17,7 +17,7 @@ namespace Mirodor.Application.Query.Implements
     public sealed partial class RecordService : IRecordService
     {
 
-        public async Task<IEnumerable<RecordStatisticsData>> GetInfeedCountStatisticsByTime(DateTime requestTimeFrom, DateTime requestTimeTo, IList<object> xDates, string statisticsType = "day", bool AutoGroupByGoods = false)
+        public async Task<IEnumerable<RecordStatisticsData>> GetInfeedCountStatisticsByTime(DateTime requestTimeFrom, DateTime requestTimeTo, List<string> xDates, string statisticsType = "day", bool AutoGroupByGoods = false)
         {
             var query = _database.From<V_RECORD>().Lock(Lock.ReadUncommitted);
             query = query.Where(r => r.BEGIN_TIME >= requestTimeFrom && r.BEGIN_TIME <= requestTimeTo).Where(r => r.RECORD_TYPE == "Infeed");
@@ -90,7 +90,7 @@ namespace Mirodor.Application.Query.Implements
                     xTemp.Data = new int[xDates.Count];
                     for (int i = 0; i < xDates.Count; i++)
                     {
-                        var data = infeedCounts.Where(r => r.name == xDates[i]);
+                        var data = infeedCounts.Where(r => r.type == n.type && r.name == xDates[i]);
                         if (data.Count() > 0)
                         {
                             if (data.First().value != null)

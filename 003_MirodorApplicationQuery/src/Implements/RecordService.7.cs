@@ -86,14 +86,14 @@ namespace Mirodor.Application.Query.Implements
             var arrayList = new List<RecordStatisticsData>();
             foreach (var n in data)
             {
-                if (arrayList.Where(i => i.Name == n.name).Count() == 0)
+                if (arrayList.Where(i => i.Name == n.type).Count() == 0)
                 {
                     RecordStatisticsData recordStatisticsData = new RecordStatisticsData();
                     recordStatisticsData.Name = n.type;
                     recordStatisticsData.Data = new int[xDates.Count];
                     for (var i = 0; i < xDates.Count; i++)
                     {
-                        var sValues = data.Where(m => m.name == xDates[i]);
+                        var sValues = data.Where(m => m.type == n.type && m.name == xDates[i]);
                         if (sValues.Count() > 0)
                         {
                             if (sValues.First().value != null)

@@ -4,6 +4,7 @@ using Mirodor.Application.Query.ViewModels;
 using Mirodor.Infrastructure.Database;
 using Mirodor.Infrastructure.Database.Repository.Default;
 using Mirodor.Infrastructure.Database.Repository.Default.Entities;
+using Order = Mirodor.Infrastructure.Database.SortOrder;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -115,32 +116,32 @@ namespace Mirodor.Application.Query.Implements
                     }
                     if(statisticsType2 == "EA")
                     {
-                        inDataList.AddRange((List<RecordStatisticsData>)await GetInRecordStatistics(requestTimeFrom, requestTimeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
-                        outDataList.AddRange((List<RecordStatisticsData>)await GetOutRecordStatistics(requestTimeFrom, requestTimeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
+                        inDataList.AddRange(await GetRecordStatisticsDataAsync(requestTimeFrom, requestTimeTo, statisticsType, bAC, xDates));
+                        outDataList.AddRange(await RecordStatistics(requestTimeFrom, requestTimeTo, statisticsType, bAC, xDates));
                     }
                     else
                     {
-                        inDataList.AddRange((List<RecordStatisticsData>)await GetInRecordStatisticsByStock(requestTimeFrom, requestTimeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
-                        outDataList.AddRange((List<RecordStatisticsData>)await GetOutRecordStatisticsByStock(requestTimeFrom, requestTimeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
+                        inDataList.AddRange(await GetInfeedCountStatisticsByTime(requestTimeFrom, requestTimeTo, xDates, statisticsType, bAC));
+                        outDataList.AddRange((List<RecordStatisticsData>)await OutboundStatistics(requestTimeFrom, requestTimeTo, xDates, statisticsType, bAC));
                     }
                     
                     break;
                 case "week":
-                    DateTime timeFrom = requestTimeFrom.AddDays(1 - Convert.ToInt16(requestTimeFrom.DayOfWeek));
-                    DateTime timeTo = requestTimeTo.AddDays(0 - Convert.ToInt16(requestTimeTo.DayOfWeek) + 7);
+                    DateTime timeFrom = requestTimeFrom.AddDays(0 - (Convert.ToInt16(requestTimeFrom.DayOfWeek) + 6) % 7);
+                    DateTime timeTo = requestTimeTo.AddDays(6 - (Convert.ToInt16(requestTimeTo.DayOfWeek) + 6) % 7);
                     for (var i = timeFrom; i <= timeTo; i = i.AddDays(7))
                     {
                         xDates.Add(i.ToString("yyyy-MM-dd"));
                     }
                     if (statisticsType2 == "EA")
                     {
-                        inDataList.AddRange((List<RecordStatisticsData>)await GetInRecordStatistics(timeFrom, timeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
-                        outDataList.AddRange((List<RecordStatisticsData>)await GetOutRecordStatistics(timeFrom, timeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
+                        inDataList.AddRange(await GetRecordStatisticsDataAsync(timeFrom, timeTo, statisticsType, bAC, xDates));
+                        outDataList.AddRange(await RecordStatistics(timeFrom, timeTo, statisticsType, bAC, xDates));
                     }
                     else
                     {
-                        inDataList.AddRange((List<RecordStatisticsData>)await GetInRecordStatisticsByStock(timeFrom, timeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
-                        outDataList.AddRange((List<RecordStatisticsData>)await GetOutRecordStatisticsByStock(timeFrom, timeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
+                        inDataList.AddRange(await GetInfeedCountStatisticsByTime(timeFrom, timeTo, xDates, statisticsType, bAC));
+                        outDataList.AddRange((List<RecordStatisticsData>)await OutboundStatistics(timeFrom, timeTo, xDates, statisticsType, bAC));
                     }
                     break;
                 case "month":
@@ -152,13 +153,13 @@ namespace Mirodor.Application.Query.Implements
                     }
                     if (statisticsType2 == "EA")
                     {
-                        inDataList.AddRange((List<RecordStatisticsData>)await GetInRecordStatistics(monthTimeFrom, monthTimeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
-                        outDataList.AddRange((List<RecordStatisticsData>)await GetOutRecordStatistics(monthTimeFrom, monthTimeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
+                        inDataList.AddRange(await GetRecordStatisticsDataAsync(monthTimeFrom, monthTimeTo, statisticsType, bAC, xDates));
+                        outDataList.AddRange(await RecordStatistics(monthTimeFrom, monthTimeTo, statisticsType, bAC, xDates));
                     }
                     else
                     {
-                        inDataList.AddRange((List<RecordStatisticsData>)await GetInRecordStatisticsByStock(monthTimeFrom, monthTimeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
-                        outDataList.AddRange((List<RecordStatisticsData>)await GetOutRecordStatisticsByStock(monthTimeFrom, monthTimeTo, xDates, bAC, statisticsType, pickTimeFrom, pickTimeTo));
+                        inDataList.AddRange(await GetInfeedCountStatisticsByTime(monthTimeFrom, monthTimeTo, xDates, statisticsType, bAC));
+                        outDataList.AddRange((List<RecordStatisticsData>)await OutboundStatistics(monthTimeFrom, monthTimeTo, xDates, statisticsType, bAC));
                     }
                     break;
             }

@@ -6,6 +6,7 @@ using Mirodor.Application.Query.Interfaces;
 using Mirodor.Infrastructure.Database;
 using Mirodor.Infrastructure.Database.Repository;
 using Mirodor.Infrastructure.Database.Repository.Default.Entities;
+using Order = Mirodor.Infrastructure.Database.SortOrder;
 
 namespace Mirodor.Application.Query.Implements
 {
@@ -100,7 +101,7 @@ namespace Mirodor.Application.Query.Implements
             var stockInNum = (await recordInSchema
                .Where(r => r.BEGIN_TIME >= DateTime.Now.Date && r.BEGIN_TIME <= DateTime.Now.Date.AddDays(1))
           .Where(r => (r.RECORD_TYPE == "Infeed"))
-          .Single(r => new { Count = Function.Count(r.RECORD_ID) })).Count();
+          .Single(r => new { Count = Function.Count(r.RECORD_ID) })).Count;
 
             var recordOutSchema = _database.From<V_RECORD>().Lock(Lock.NoLock);
             if (area != null)
@@ -110,7 +111,7 @@ namespace Mirodor.Application.Query.Implements
             var stockOutNum = (await recordOutSchema
               .Where(r => r.BEGIN_TIME >= DateTime.Now.Date && r.BEGIN_TIME <= DateTime.Now.Date.AddDays(1))
           .Where(r => (r.RECORD_TYPE == "ApplyOut" || r.RECORD_TYPE == "PalletOut") )
-          .Single(r => new { Count = Function.Count(r.RECORD_ID) })).Count();
+          .Single(r => new { Count = Function.Count(r.RECORD_ID) })).Count;
 
             //入库任务量
             var manageInSchema = _database.From<V_MANAGE_MAIN>().Lock(Lock.NoLock);
@@ -121,7 +122,7 @@ namespace Mirodor.Application.Query.Implements
             var ManageAreaInNum = (await manageInSchema
              .Where(r => r.BEGIN_TIME >= DateTime.Now.Date && r.BEGIN_TIME <= DateTime.Now.Date.AddDays(1))
              .Where(r => r.END_AREA_ID == 1 || r.END_AREA_ID == 6)
-             .Single(r => new { Count = Function.Count(r.MANAGE_ID) })).Count();
+             .Single(r => new { Count = Function.Count(r.MANAGE_ID) })).Count;
 
             var storageSchema = _database.From<V_STORAGE>().Lock(Lock.NoLock);
             if (area != null)
@@ -130,7 +131,7 @@ namespace Mirodor.Application.Query.Implements
             }
             var ManageHandInAreaStorageNum = (await storageSchema
              .Where(r => r.CREATE_TIME >= DateTime.Now.Date && r.CREATE_TIME <= DateTime.Now.Date.AddDays(1))
-             .Single(r => new { Count = Function.Count(r.STORAGE_ID) })).Count();
+             .Single(r => new { Count = Function.Count(r.STORAGE_ID) })).Count;
 
             ManageAreaInNum = ManageAreaInNum + ManageHandInAreaStorageNum;
 
@@ -142,7 +143,7 @@ namespace Mirodor.Application.Query.Implements
             }
             var ManageAreaOutNum = (await manageOutSchema
                  .Where(r => r.START_AREA_ID == 1 || r.START_AREA_ID == 6)
-                 .Single(r => new { Count = Function.Count(r.MANAGE_ID) })).Count();
+                 .Single(r => new { Count = Function.Count(r.MANAGE_ID) })).Count;
 
           int cell_full_number = xMax - zMax;
 

@@ -2,6 +2,7 @@ using AutoMapper;
 using Mirodor.Infrastructure.Database;
 using Mirodor.Infrastructure.Database.Repository.Default;
 using Mirodor.Infrastructure.Database.Repository.Default.Entities;
+using Order = Mirodor.Infrastructure.Database.SortOrder;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,11 +1,12 @@
 namespace Mirodor.Application.Query.Implements
 {
-	using AutoMapper;
+	using global::AutoMapper;
 	using Mirodor.Application.Query.Interfaces;
 	using Mirodor.Application.Query.ViewModels;
 	using Mirodor.Infrastructure.Database;
 	using Mirodor.Infrastructure.Database.Repository.Default;
 	using Mirodor.Infrastructure.Database.Repository.Default.Entities;
+	using Order = Mirodor.Infrastructure.Database.SortOrder;
 
 	public sealed class StockService : IStockService
 	{

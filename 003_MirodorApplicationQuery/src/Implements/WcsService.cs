@@ -4,6 +4,7 @@ using Mirodor.Application.Query.Interfaces;
 using Mirodor.Application.Query.ViewModels;
 using Mirodor.Infrastructure.Database;
 using Mirodor.Infrastructure.Database.Repository.Default;
+using Order = Mirodor.Infrastructure.Database.SortOrder;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,45 @@
+using AutoMapper;
+using Mirodor.Application.Query.Interfaces;
+using Mirodor.Application.Query.ViewModels;
+using Mirodor.Infrastructure.Database;
+using Mirodor.Infrastructure.Database.Repository.Default.Entities;
+
+namespace Mirodor.Application.Query.Implements
+{
+    /// <summary>
+    /// 入口查询服务实现
+    /// </summary>
+    public sealed class AppService : IAppService
+    {
+        /// <summary>
+        /// Mapper
+        /// </summary>
+        private readonly IMapper _mapper;
+
+        /// <summary>
+        /// 数据库
+        /// </summary>
+        private readonly IDefaultDb _database;
+
+        /// <summary>
+        /// 构造
+        /// </summary>
+        public AppService(IMapper mapper, IDefaultDb database)
+        {
+            _mapper = mapper;
+            _database = database;
+        }
+
+        /// <summary>
+        /// 取得地址的黑名单，不在黑名单中时为null
+        /// </summary>
+        public async Task<Blacklist> GetBlacklist(string address)
+        {
+            var entity = await _database.From<T_SYS_BLACKLIST>()
+                                        .Where(b => b.BLACKLIST_ADDRESS == address && b.BLACKLIST_FLAG == true)
+                                        .Single();
+
+            return _mapper.Map<Blacklist>(entity);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mirodor.Application.Query.ViewModels
+{
+    public sealed class Item
+    {
+        public string Code { get; set; }
+
+        public string Name { get; set; }
+    }
+}
