@@ -1,6 +1,7 @@
 using Mirodor.Infrastructure.Configuration.IExtensions;
 using Mirodor.Infrastructure.Database;
 using Mirodor.Infrastructure.Database.Repository.Default;
+using Mirodor.Infrastructure.Soap.IExtensions;
 
 namespace Mirodor.Host;
 
@@ -13,6 +14,7 @@ public static class Composition
     {
         services.AddScoped<IDefaultDb>(_ => new DefaultDb(configuration.GetConnectionString("Default")));
         services.AddConfiguration();
+        services.AddSoap();
 
         // 各层的 DependencyInjection 经反射创建：Register.AddDomain 以调用方程序集识别领域，构造函数不可被内联到这里。
         foreach (var type in new[]

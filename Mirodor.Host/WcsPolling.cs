@@ -33,10 +33,10 @@ public sealed class WcsPolling : BackgroundService
     {
         while (!stoppingToken.IsCancellationRequested)
         {
+            await Task.Delay(_interval, stoppingToken);
             await Poll(s => s.AccessInputs());
             await Poll(s => s.AccessOutputs());
             await Poll(s => s.AccessStation());
-            await Task.Delay(_interval, stoppingToken);
         }
     }
 

@@ -31,6 +31,10 @@ public sealed class DependencyInjection
         services.AddTransient<SharedServices.InfeedCheck>();
         services.AddTransient<SharedServices.SetErrorStateForDir>();
         services.AddTransient<SharedServices.BypassEmpty>();
+        services.AddTransient<Repositories.ITaskRepository, Repositories.TaskRepository>();
+        services.AddTransient<Repositories.IWarehouseRepository, Repositories.WarehouseRepository>();
+        services.AddTransient(typeof(Strategies.AvertContext<>));
+        services.AddTransient(typeof(Strategies.InfeedContext<>));
 
     }
 }

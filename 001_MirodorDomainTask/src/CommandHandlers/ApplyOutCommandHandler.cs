@@ -39,8 +39,8 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 // throw on a prefix. Any other type gives null.
                 var destinationCache = command.Destination switch
                 {
-                    int id => await _warehouseRepository.GetStationByDevice($"{id}", index: 2),
-                    long id => await _warehouseRepository.GetStationByDevice($"{id}",index: 2),
+                    int id => await _warehouseRepository.GetCacheByArea(id),
+                    long id => await _warehouseRepository.GetCacheByArea((int)id),
                     string name when name.StartsWith("name:") => await _warehouseRepository.GetStationByName(name[5..], command.Warehouse),
                     string name when name.StartsWith("device:") => await _warehouseRepository.GetStationByDevice(name[7..], command.Warehouse),
                     string name => await _warehouseRepository.GetCacheByArea(Convert.ToInt32(name)),

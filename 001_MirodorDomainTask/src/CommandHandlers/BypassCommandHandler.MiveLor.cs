@@ -5,7 +5,7 @@ using Mirodor.Domain.Task.Events;
 
 namespace Mirodor.Domain.Task.CommandHandlers
 {
-    using AutoMapper;
+    using global::AutoMapper;
     using Mirodor.Domain.Task.Commands;
     using Mirodor.Domain.Task.Enums;
     using Mirodor.Domain.Task.Repositories;

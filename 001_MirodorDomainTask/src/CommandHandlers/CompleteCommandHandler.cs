@@ -275,7 +275,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                             tsk.Warehouse = (await this._warehouseRepository.GetCellById(tsk.Original))==null? 0 : (await this._warehouseRepository.GetCellById(tsk.Original)).Warehouse;
                         }
 
-                        if (!tsk.Tag.Contains("isAgv"))
+                        if (tsk.Tag?.Contains("isAgv") != true)
                         {
                             tsk.Tag = "";
                         }

@@ -16,6 +16,7 @@ using Mirodor.Domain.Task.SharedServices.Proxies;
 
 namespace Mirodor.Domain.Task.CommandHandlers
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Turns an outfeed request for one stored pallet into three things: a locked source cell, an
     /// optional leaving (avert) task and an outfeed task. Each check before the executing event
@@ -95,7 +96,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 // 根据Cell的ID获取Cell对象
                 Cell original = await _warehouseRepository.GetCellById(sourceId.Value);
                 // 检查Cell的状态是否为正常，若不是则提示出错
-                if (original.State != CellState.Normal)
+                if (original.State != CellState.Enabled)
                 {
                     await _commandBus.Notify("Barcode", "库存位置不合法", command.Barcode, cancellationToken: cancellationToken);
                     return;

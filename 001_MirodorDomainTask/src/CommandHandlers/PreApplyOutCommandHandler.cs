@@ -13,6 +13,7 @@ using System;
 
 namespace Mirodor.Domain.Task.CommandHandlers
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// 手动下发申请出库单处理
     /// 申请出库（1）从这里开始
@@ -116,7 +117,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 List<int> lsGoods = new List<int>();
 
                 // 获取物料信息
-                Material material = JsonConvert.DeserializeObject<Material>(await _materialProxy.GetMaterial(null, command.Code));
+                Material material = JsonConvert.DeserializeObject<Material>(await _materialProxy.GetMaterial(null, command.Code, false));
                 // A null result from deserializing the material lookup ends the request here.
                 if (material == null)
                 {

@@ -15,6 +15,7 @@ using Mirodor.Domain.Task.SharedServices.Proxies;
 
 namespace Mirodor.Domain.Task.CommandHandlers
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Stores an inventory report as a Report task. Unlike the other handlers it checks neither
     /// ValidationResult nor the barcode and never raises a notification.

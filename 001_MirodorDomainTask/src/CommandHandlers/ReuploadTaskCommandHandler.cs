@@ -8,6 +8,7 @@ using Mirodor.Domain.Task.Commands;
 
 namespace Mirodor.Domain.Task.CommandHandlers
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Re-sends one stored task's inbound or outbound to the stock system. Nothing is sent to the
     /// warehouse control side.

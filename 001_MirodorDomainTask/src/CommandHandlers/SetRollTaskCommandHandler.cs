@@ -8,6 +8,7 @@ using Mirodor.Domain.Task.Commands;
 
 namespace Mirodor.Domain.Task.CommandHandlers
 {
+    using Task = System.Threading.Tasks.Task;
     public sealed class SetRollTaskCommandHandler : CommandHandler<SetRollTaskCommand>
     {
         #region 构造函数

@@ -10,6 +10,7 @@ using Mirodor.Domain.Task.Enums;
 
 namespace Mirodor.Domain.Task.CommandHandlers
 {
+    using Task = System.Threading.Tasks.Task;
     public sealed class SetTaskStateCommandHandler : CommandHandler<SetTaskStateCommand>
     {
         #region 构造函数

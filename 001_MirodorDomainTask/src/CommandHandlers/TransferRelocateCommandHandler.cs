@@ -36,7 +36,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 if (task != null && (task.Type == TaskType.PalletOut || task.Type == TaskType.ApplyOut || task.Type == TaskType.Outfeed))
                 {
                     var outStation = await _warehouseRepository.GetStationById(task.Destination);
-                    await _stockProxy.Relocate("Transfer", task.Barcode, destination: task.Original, place: System.Convert.ToInt32(outStation.Group), tag: task.Tag, timestamp: (task.Timestamp, System.DateTime.Now));
+                    await _stockProxy.Relocate("Transfer", task.Barcode, spec: null, original: task.Original, destination: System.Convert.ToInt32(outStation.Group), @operator: task.Operator, tag: task.Tag, timestamp: (task.Timestamp, System.DateTime.Now));
                     await _taskRepository.UpdateTransitPlace(command.Id, System.Convert.ToInt32(outStation.Group));
                     await _warehouseRepository.ReleaseCell(task.Original, task.Destination);
                 }

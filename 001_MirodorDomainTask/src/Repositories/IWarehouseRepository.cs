@@ -35,6 +35,8 @@ namespace Mirodor.Domain.Task.Repositories
 
         System.Threading.Tasks.Task DisableCell(string celltag, params int[] id);
 
+        System.Threading.Tasks.Task EnableCell(params int[] id);
+
         Task<IEnumerable<Cell>> GetFreeCell(string startDevice, int? spec, string pallet, int? goodsid);
 
 

@@ -5,6 +5,7 @@ using Mirodor.Domain.Task.SharedServices.Proxies;
 using Newtonsoft.Json;
 
 namespace Mirodor.Domain.Task.SharedServices;
+using Task = System.Threading.Tasks.Task;
 
 /// <summary>
 /// Requests outbound of one empty pallet, typed by the station's pallet code, to the station's

@@ -1,4 +1,5 @@
 namespace Mirodor.Domain.Task.SharedServices;
+using Task = System.Threading.Tasks.Task;
 
 public sealed class BypassMivelor
 {

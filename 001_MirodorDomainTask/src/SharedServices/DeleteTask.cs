@@ -1,6 +1,7 @@
 using Mirodor.Domain.Task.Repositories;
 
 namespace Mirodor.Domain.Task.SharedServices;
+using Task = System.Threading.Tasks.Task;
 
 public sealed class DeleteTask
 {

@@ -1,4 +1,5 @@
 namespace Mirodor.Domain.Task.SharedServices;
+using Task = System.Threading.Tasks.Task;
 
 /// <summary>
 /// Forwards an inbound request as an InfeedCommand with every value unchanged. original and

@@ -1,4 +1,5 @@
 namespace Mirodor.Domain.Task.SharedServices.Proxies;
+using Task = System.Threading.Tasks.Task;
 
 /// <summary>
 /// Calls into the Stock domain. Each method looks up "Stock" and then a method name, and passes its

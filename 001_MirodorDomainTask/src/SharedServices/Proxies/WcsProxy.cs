@@ -1,4 +1,5 @@
 namespace Mirodor.Domain.Task.SharedServices.Proxies;
+using Task = System.Threading.Tasks.Task;
 
 /// <summary>
 /// Calls into the Wcs domain by name, like StockProxy, so method names and argument order must
