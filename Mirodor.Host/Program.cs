@@ -20,7 +20,8 @@ public static class Program
         var builder = WebApplication.CreateBuilder(args);
         Composition.AddMirodor(builder.Services, builder.Configuration);
         builder.Host.UseOrleans(silo => silo
-            .UseLocalhostClustering()
+            .UseLocalhostClustering(builder.Configuration.GetValue("Orleans:SiloPort", 11111),
+                builder.Configuration.GetValue("Orleans:GatewayPort", 30000))
             .ConfigureApplicationParts(parts =>
                 parts.AddApplicationPart(typeof(IAggregateGrain).Assembly).WithReferences()));
         builder.Services.AddHostedService<WcsPolling>();
