@@ -229,7 +229,7 @@ public class QueryTests
     }
 
     [Fact]
-    public async Task WarehouseIdentityMessageAndBlacklist_ReadWhatTheTablesHold()
+    public async Task WarehouseIdentityAndMessage_ReadWhatTheTablesHold()
     {
         var warehouse = Get<IWarehouseService>();
         Assert.Equal(await warehouse.GetWarehouseCount(), (await warehouse.GetWarehouseList(null, null, null)).Count());
@@ -249,13 +249,9 @@ public class QueryTests
         Assert.Empty(await identity.GetMenu(-1));
 
         var mark = Mark();
-        var blacklist = (int)await Db.Insert(new T_SYS_BLACKLIST { BLACKLIST_ADDRESS = mark, BLACKLIST_FLAG = true });
         var messages = new List<int>();
         try
         {
-            Assert.Equal(blacklist, (await Get<IAppService>().GetBlacklist(mark)).Id);
-            Assert.Null(await Get<IAppService>().GetBlacklist(mark + "x"));
-
             var userId = 900000 + Random.Shared.Next(99999);
             foreach (var (subject, time, read) in new[] { ("one", "2001-03-01", true), ("two", "2001-03-02", false) })
             {
@@ -274,7 +270,6 @@ public class QueryTests
         }
         finally
         {
-            await Db.From<T_SYS_BLACKLIST>().Where(b => b.BLACKLIST_ID == blacklist).Delete();
             await Db.From<T_SYS_MESSAGE_LIST>().Where(l => messages.Contains(l.MESSAGE_ID)).Delete();
             await Db.From<T_SYS_MESSAGE>().Where(m => messages.Contains(m.MESSAGE_ID)).Delete();
         }

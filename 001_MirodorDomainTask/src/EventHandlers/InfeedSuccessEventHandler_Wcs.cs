@@ -29,9 +29,9 @@ namespace Mirodor.Domain.Task.EventHandlers
         public InfeedSuccessEventHandler_Wcs(IWarehouseRepository warehouseRepository, WcsProxy wcsProxy)
         {
             _warehouseRepository = warehouseRepository;
-            // Handle always sends a type-1 message for every infeed success, with no manual or
-            // previous-task check. A null Priority goes out as 0, and both warehouses are sent as
-            // strings.
+            // Handle sends a type-1 message for every automatic infeed success; a manual infeed is
+            // completed at once and sends nothing. A null Priority goes out as 0, and both
+            // warehouses are sent as strings.
             _wcsProxy = wcsProxy;
         }
 
@@ -44,7 +44,7 @@ namespace Mirodor.Domain.Task.EventHandlers
         public async override System.Threading.Tasks.Task Handle(InfeedSuccessEvent @event, CancellationToken cancellationToken)
         {
             //入库成功后发送完成报文
-            await _wcsProxy.SendOutput(@event.Id,
+            if (!@event.Manual) await _wcsProxy.SendOutput(@event.Id,
                 @event.Original.Warehouse.ToString(),
                 1,
                 @event.Priority.GetValueOrDefault(),

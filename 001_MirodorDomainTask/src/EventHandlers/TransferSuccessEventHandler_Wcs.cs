@@ -23,8 +23,8 @@ namespace Mirodor.Domain.Task.EventHandlers
         /// <param name="wcsProxy"></param>
         public TransferSuccessEventHandler_Wcs(WcsProxy wcsProxy)
         {
-            // Handle reports every automatic transfer as message type 3. Previous is not checked
-            // here, so chained transfers are reported too, and manual ones are not. A null
+            // Handle reports only automatic transfers that have no previous task, as message type
+            // 3: a transfer chained to an avert is issued again when the avert completes. A null
             // Priority goes out as 0.
             _wcsProxy = wcsProxy;
         }
@@ -37,8 +37,8 @@ namespace Mirodor.Domain.Task.EventHandlers
         /// <returns></returns>
         public async override System.Threading.Tasks.Task Handle(TransferSuccessEvent @event, CancellationToken cancellationToken)
         {
-            //非手动
-            if (!@event.Manual)
+            //非手动，且不存在上一个任务
+            if (!@event.Manual && !@event.Previous.HasValue)
             {
                 //转移成功后发送完成报文
                 await _wcsProxy.SendOutput(@event.Id,

@@ -1,6 +1,7 @@
 using AutoMapper;
 using Mirodor.Application.Query.Interfaces;
 using Mirodor.Application.Query.ViewModels;
+using Mirodor.Infrastructure.Configuration;
 using Mirodor.Infrastructure.Database;
 using Mirodor.Infrastructure.Database.Repository.Default.Entities;
 
@@ -33,13 +34,11 @@ namespace Mirodor.Application.Query.Implements
         /// <summary>
         /// 取得地址的黑名单，不在黑名单中时为null
         /// </summary>
-        public async Task<Blacklist> GetBlacklist(string address)
+        public Task<Blacklist> GetBlacklist(string address)
         {
-            var entity = await _database.From<T_SYS_BLACKLIST>()
-                                        .Where(b => b.BLACKLIST_ADDRESS == address && b.BLACKLIST_FLAG == true)
-                                        .Single();
-
-            return _mapper.Map<Blacklist>(entity);
+            // 启动时由 LoadBlacklistCommand 载入的黑名单（仅启用的记录）
+            Parameters.Blacklist.TryGetValue(address ?? string.Empty, out var entity);
+            return System.Threading.Tasks.Task.FromResult(_mapper.Map<Blacklist>(entity));
         }
     }
 }
