@@ -98,19 +98,19 @@ public sealed class MasterDataJobsTests : IAsyncLifetime
     public async Task InitParam_and_InitBlacklist_load_the_tables_where_the_program_reads_them()
     {
         await _program.Database.From<T_SYS_PARAM>().Where(p => p.PARAM_CODE == "boardtime").Update(p => new T_SYS_PARAM { PARAM_VALUE = "4:00:00" });
-        var on = (int)await _program.Database.Insert(new T_SYS_BLACKLIST { BLACKLIST_ADDRESS = "10.0.0.33", BLACKLIST_FLAG = true });
-        await _program.Database.Insert(new T_SYS_BLACKLIST { BLACKLIST_ADDRESS = "10.0.0.34", BLACKLIST_FLAG = false });
+        var on = (int)await _program.Database.Insert(new T_SYS_BLACKLIST { BLACKLIST_ADDRESS = "127.0.0.33", BLACKLIST_FLAG = true });
+        await _program.Database.Insert(new T_SYS_BLACKLIST { BLACKLIST_ADDRESS = "127.0.0.34", BLACKLIST_FLAG = false });
         await Load();
 
         Assert.Equal("4:00:00", Parameters.Values["boardtime"]);
-        Assert.Equal(on, (await Blacklist("10.0.0.33")).Id);
-        Assert.Null(await Blacklist("10.0.0.34"));
+        Assert.Equal(on, (await Blacklist("127.0.0.33")).Id);
+        Assert.Null(await Blacklist("127.0.0.34"));
 
         // a reload replaces what was loaded, as the start does with the seed
         await _program.Reset();
         await Load();
         Assert.Equal("3:00:00", Parameters.Values["boardtime"]);
-        Assert.Null(await Blacklist("10.0.0.33"));
+        Assert.Null(await Blacklist("127.0.0.33"));
     }
 
     [Fact]

@@ -136,13 +136,13 @@ public sealed class QueryJobsTests : IAsyncLifetime
     public async Task Statistics_query_answers_the_stock_and_the_led_lines()
     {
         await Inbound("M2C00041", "B41");
-        var led = (int)await _program.Database.Insert(new T_LED_MAIN { LED_IP = "10.0.0.41", LED_STATUS = "1", IS_SEND = "0" });
+        var led = (int)await _program.Database.Insert(new T_LED_MAIN { LED_IP = "127.0.0.41", LED_STATUS = "1", IS_SEND = "0" });
         await _program.Database.Insert(new T_LED_LIST { LED_ID = led, LINE_NO = "1", LINE_TEXT = "M2C00041入库" });
 
         var statistics = Get<Q.IStatisticsService>();
         Assert.Equal(10m, decimal.Parse(Series(Json(await statistics.StockStatistics(false)), "StockData", "原材料一EA")));
         Assert.Equal("1", Series(Json(await statistics.StockPalletStatistics(false)), "YDatas", "原材料一托盘数"));
-        var lines = Json(await statistics.GetTVLedInfo("10.0.0.41")).GetProperty("Data");
+        var lines = Json(await statistics.GetTVLedInfo("127.0.0.41")).GetProperty("Data");
         Assert.Equal("M2C00041入库", lines.EnumerateArray().Single().GetProperty("LINE_TEXT").GetString());
     }
 
