@@ -1,5 +1,7 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Mirodor.Infrastructure.Database;
+using Mirodor.Infrastructure.Database.Repository.Default.Entities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -7,7 +9,7 @@ namespace Mirodor.Host;
 
 /// <summary>
 /// POST /api/{command|query}/{Service}/{Method}：从 DI 取应用服务接口 I{Service}Service，
-/// 以 JSON 请求体按参数名传参，调用方法，把结果（含元组与 Failure）写成 JSON。
+/// 以 JSON 请求体按参数名传参，调用方法，把结果（含元组与 Failure）写成 JSON；每次调用记入 T_API_RECORD。
 /// </summary>
 public static class Route
 {
@@ -24,6 +26,7 @@ public static class Route
         var target = type?.GetMethods().FirstOrDefault(m => m.Name.Equals(method, StringComparison.OrdinalIgnoreCase));
         if (target == null) return Results.NotFound();
 
+        var requestTime = DateTime.Now;
         using var reader = new StreamReader(context.Request.Body);
         var text = await reader.ReadToEndAsync();
         var body = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
@@ -38,7 +41,9 @@ public static class Route
         var task = (Task)target.Invoke(instance, arguments);
         await task;
         var result = target.ReturnType.IsGenericType ? task.GetType().GetProperty("Result")!.GetValue(task) : null;
-        return Results.Text(JsonConvert.SerializeObject(Named(result, target)), "application/json");
+        var output = JsonConvert.SerializeObject(Named(result, target));
+        await context.RequestServices.GetRequiredService<IDefaultDb>().Insert(new T_API_RECORD { CONTROLLER_NAME = service, METHOD = target.Name, PARAM_IN = text, PARAM_OUT = output, REQUEST_TIME = requestTime });
+        return Results.Text(output, "application/json");
     }
 
     /// <summary>元组按接口声明的元素名写出。</summary>

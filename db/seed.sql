@@ -48,19 +48,25 @@ INSERT INTO T_WH_CELL (CELL_ID, WAREHOUSE_ID, AREA_ID, CELL_TYPE, CELL_NAME, CEL
 (3221, 2, 200001, 'Cell', '03-02-02-01-1', '030202011', 3, 2, 2, 1, 1, 1, NULL, NULL, 1, 1);
 
 -- Stations: CELL_ID and CELL_CODE are the device number. Caches: CELL_ID = AREA_ID; group Trans
--- means the real station is the one the Outfeed/Bypass paths give for the cell or start.
+-- means the real station is the one the Outfeed/Bypass paths give for the cell or start. An out
+-- station's group is the CELL_ID of its transit place (CELL_TYPE Transit, 900000 + device), where
+-- the pallet's stock stands from the WCS's move report (function 3) until the task completes.
 INSERT INTO T_WH_CELL (CELL_ID, WAREHOUSE_ID, AREA_ID, CELL_TYPE, CELL_NAME, CELL_CODE, CELL_SPEC, CELL_PALLET, CELL_GROUP, CELL_IN, CELL_OUT) VALUES
 (12201, 1, 100001, 'Station', '一号库入库口', '12201', NULL, 'M2C,M1G', NULL, 1, 0),
 (12226, 1, 110000, 'Station', '一号库空托盘回流口', '12226', NULL, 'M2C', NULL, 1, 0),
-(12123, 1, 110000, 'Station', '一号库空托盘出库口', '12123', NULL, 'M2C,M1G', NULL, 0, 1),
+(12123, 1, 110000, 'Station', '一号库空托盘出库口', '12123', NULL, 'M2C,M1G', '912123', 0, 1),
 (22201, 2, 200001, 'Station', '二号库入库口', '22201', NULL, 'M2A,M2G', NULL, 1, 0),
 (22226, 2, 210000, 'Station', '二号库空托盘回流口', '22226', NULL, 'M2A', NULL, 1, 0),
-(22123, 2, 210000, 'Station', '二号库空托盘出库口', '22123', NULL, 'M2A,M2G', NULL, 0, 1),
-(22017, 2, 270002, 'Station', 'AGV出库口', '22017', NULL, 'M2A,M2G', NULL, 0, 1),
-(29101, 2, 300000, 'Station', 'AGV接驳口', '29101', NULL, 'M2A,M2G', NULL, 1, 1),
+(22123, 2, 210000, 'Station', '二号库空托盘出库口', '22123', NULL, 'M2A,M2G', '922123', 0, 1),
+(22017, 2, 270002, 'Station', 'AGV出库口', '22017', NULL, 'M2A,M2G', '922017', 0, 1),
+(29101, 2, 300000, 'Station', 'AGV接驳口', '29101', NULL, 'M2A,M2G', '929101', 1, 1),
 (110000, 1, 110000, 'Cache', '一号库空托盘缓存', '110000', NULL, 'M2C,M1G', 'Trans', 0, 1),
 (210000, 2, 210000, 'Cache', '二号库空托盘缓存', '210000', NULL, 'M2A,M2G', 'Trans', 0, 1),
-(270002, 2, 270002, 'Cache', 'L6-2缓存', '270002', NULL, 'M2A,M2G', 'Trans', 0, 1);
+(270002, 2, 270002, 'Cache', 'L6-2缓存', '270002', NULL, 'M2A,M2G', 'Trans', 0, 1),
+(912123, 1, 110000, 'Transit', '一号库空托盘出库口中转位', 'T12123', NULL, NULL, NULL, 0, 0),
+(922123, 2, 210000, 'Transit', '二号库空托盘出库口中转位', 'T22123', NULL, NULL, NULL, 0, 0),
+(922017, 2, 270002, 'Transit', 'AGV出库口中转位', 'T22017', NULL, NULL, NULL, 0, 0),
+(929101, 2, 300000, 'Transit', 'AGV接驳口中转位', 'T29101', NULL, NULL, NULL, 0, 0);
 
 -- Paths: Infeed station -> laneway (PATH_ORDER: preference), Outfeed laneway -> station,
 -- Bypass station -> station.

@@ -66,8 +66,8 @@ namespace Mirodor.Domain.Stock.Commands
         protected override void Validation()
         {
             // Without any filter every line of the warehouse would change, so one filter is required.
-            RuleFor(r => r, "筛选条件")
-                .Must(r => r.GoodsCode != null || !string.IsNullOrEmpty(r.Batch) || r.ManufacturingDateFrom != null || r.ManufacturingDateTo != null
+            RuleFor(r => r.GoodsCode, "筛选条件")
+                .Must((r, _) => r.GoodsCode != null || !string.IsNullOrEmpty(r.Batch) || r.ManufacturingDateFrom != null || r.ManufacturingDateTo != null
                     || r.InboundTimeFrom != null || r.InboundTimeTo != null || !string.IsNullOrEmpty(r.Barcode) || !string.IsNullOrEmpty(r.Supplier)
                     || r.BarcodeList?.Length > 0)
                 .WithMessage("至少需要一个筛选条件");

@@ -93,9 +93,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
 
                 //作业员
                 applyoutcommand.Operator = -4;
-                // The poster is stored as JSON. For example, Postuser "op1" gives
-                // {"LgName":"op1"}.
-                applyoutcommand.Tag = JsonConvert.SerializeObject(new { LgName = command.Postuser });
+                // The tag is JSON: the poster, and what the AGV leg reads at the AGV station. For
+                // example, Postuser "op1", Target "L6-2" and RequestNo "AGV002" give
+                // {"LgName":"op1","isAgv":"1","slTarget":"L6-2","requestNo":"AGV002"}.
+                applyoutcommand.Tag = JsonConvert.SerializeObject(new { LgName = command.Postuser, isAgv = "1", slTarget = command.Target, requestNo = command.RequestNo });
 
                 // 根据Target获得料箱下发的目标地址
                 Station destinationCache = await _warehouseRepository.GetCacheByCode(command.Target);

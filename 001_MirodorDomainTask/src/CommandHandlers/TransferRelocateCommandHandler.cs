@@ -39,6 +39,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                     await _stockProxy.Relocate("Transfer", task.Barcode, spec: null, original: task.Original, destination: System.Convert.ToInt32(outStation.Group), @operator: task.Operator, tag: task.Tag, timestamp: (task.Timestamp, System.DateTime.Now));
                     await _taskRepository.UpdateTransitPlace(command.Id, System.Convert.ToInt32(outStation.Group));
                     await _warehouseRepository.ReleaseCell(task.Original, task.Destination);
+                    await _warehouseRepository.UpdateCell(task.Original, "Empty");
                 }
             }
             else

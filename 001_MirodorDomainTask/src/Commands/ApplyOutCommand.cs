@@ -8,7 +8,7 @@ namespace Mirodor.Domain.Task.Commands
     /// <summary>
     /// 出库申请
     /// </summary>
-    public class ApplyOutCommand : CommandValidator<ApplyOutCommand>, ICommand, IRequest
+    public partial class ApplyOutCommand : CommandValidator<ApplyOutCommand>, ICommand, IRequest
     {
         /// <summary>
         /// 库房
@@ -48,6 +48,8 @@ namespace Mirodor.Domain.Task.Commands
         public int? Previous { get; set; }
         /// <summary>
         /// 物料集合
+        /// Each entry is matched to one storage cell, in order. The handler stops at the first
+        /// entry for which no cell is found.
         /// </summary>
         public IEnumerable<int>? Materials { get; set; }
         /// <summary>
@@ -85,6 +87,8 @@ namespace Mirodor.Domain.Task.Commands
         public string RequestNo { get; set; }
         /// <summary>
         /// 数量
+        /// Above zero, cells are taken until their line counts add up to this number. Zero or less
+        /// means one cell per material entry.
         /// </summary>
         public int Qty { get; set; }
         /// <summary>

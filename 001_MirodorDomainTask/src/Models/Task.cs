@@ -58,6 +58,9 @@ public class Task
     /// <summary>扩展参数集合</summary>
     public string Parameters { get; set; }
 
+    /// <summary>质检状态</summary>
+    public string Qc { get; set; }
+
     /// <summary>时间戳</summary>
     public DateTime Timestamp { get; set; }
 }

@@ -75,6 +75,7 @@ WHERE m.STOCK_BARCODE = @barcode AND m.MANAGE_TYPE <> @report AND (@original IS 
                 REQUEST_NO = task.RequestNo,
                 GOODS_ID = task.Material,
                 MANAGE_PARAMETERS = task.Parameters,
+                GOODS_QC_STATE = task.Qc,
                 BEGIN_TIME = task.Timestamp == default ? DateTime.Now : task.Timestamp,
             });
 
@@ -112,7 +113,7 @@ WHERE m.STOCK_BARCODE = @barcode AND m.MANAGE_TYPE <> @report AND (@original IS 
         /// 托盘申请入库时登记的附加信息（JSON），没有为空
         /// </summary>
         public async Task<string> GetBypassTag(string barcode) =>
-            (await _database.From<T_STORAGE_MAIN>().Where(s => s.STOCK_BARCODE == barcode).Single())?.STORAGE_REMARK;
+            (await _database.From<T_STORAGE_MAIN>().Where(s => s.STOCK_BARCODE == barcode).Single())?.STORAGE_TAG;
 
         public async Task<bool> HasOutput(int task) =>
             (await _database.From<T_IO_CONTROL>().Where(c => c.MANAGE_ID == task).Select()).Any();
@@ -210,6 +211,7 @@ WHERE g.GOODS_ID = @goods AND EXISTS (SELECT 1 FROM T_WH_CELL c WHERE FIND_IN_SE
             RequestNo = task.REQUEST_NO,
             Material = task.GOODS_ID,
             Parameters = task.MANAGE_PARAMETERS,
+            Qc = task.GOODS_QC_STATE,
             Timestamp = task.BEGIN_TIME ?? default,
         };
 

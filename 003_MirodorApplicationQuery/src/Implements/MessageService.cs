@@ -71,7 +71,7 @@ namespace Mirodor.Application.Query.Implements
             var schema = _database.From<V_SYS_MESSAGE>().Where(m => m.USER_ID == userId);
 
             if (subject is not null) schema = schema.Where(m => m.MESSAGE_SUBJECT.Contains(subject));
-            if (source is not null) { var from = Convert.ToInt32(source); schema = schema.Where(m => m.MESSAGE_SOURCE == from); }
+            if (source is not null) { var from = 0; try { from = Convert.ToInt32(source); } catch { } schema = schema.Where(m => m.MESSAGE_SOURCE == from); }
             if (start.HasValue) schema = schema.Where(m => m.MESSAGE_TIME >= start.Value);
             if (end.HasValue) schema = schema.Where(m => m.MESSAGE_TIME <= end.Value.AddDays(1));
             if (flag.HasValue) schema = schema.Where(m => m.READ_FLAG == flag.Value);

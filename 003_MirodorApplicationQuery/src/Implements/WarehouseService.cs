@@ -103,7 +103,7 @@ namespace Mirodor.Application.Query.Implements
             if (@out.HasValue) schema = schema.Where(c => c.CELL_OUT == @out.Value);
             if (name is not null) schema = schema.Where(c => c.CELL_NAME.Contains(name));
             if (state is not null) schema = schema.Where(c => c.RUN_STATUS == state);
-            if (laneway is not null) { var way = Convert.ToInt32(laneway); schema = schema.Where(c => c.CELL_LANEWAY == way); }
+            if (laneway is not null) { var way = 0; try { way = Convert.ToInt32(laneway); } catch { } schema = schema.Where(c => c.CELL_LANEWAY == way); }
             if (cellTag is not null) schema = schema.Where(c => c.CELL_TAG == cellTag);
 
             return schema;

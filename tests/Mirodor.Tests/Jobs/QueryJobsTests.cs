@@ -110,15 +110,18 @@ public sealed class QueryJobsTests : IAsyncLifetime
         var now = DateTime.Now;
         var record = new C.InterfaceRecord { DIRECTION = "1", METHOD = "feedback", BARCODE = "M2C00040", REQUEST_NO = "REQ40", RESULT = "Success", START_TIME = now, END_TIME = now };
         Assert.Null(await _program.Call((Cmd.IInterfaceService s) => s.Append(record)));
-        // nothing in the program writes these two: the rows stand for the web layer and a refused report
-        await _program.Database.Insert(new T_API_RECORD { USER_ID = 1, CONTROLLER_NAME = "Task", METHOD = "Infeed", REQUEST_TIME = now });
+        // two calls through the route, which logs each call it serves
+        var api = _program.App.Urls.First();
+        await _program.Http.PostAsync($"{api}/api/command/Task/Infeed", new StringContent("{\"task\":{\"Barcode\":\"M2C00040\",\"Original\":12201,\"Warehouse\":1}}"));
+        Assert.Equal("1", await (await _program.Http.PostAsync($"{api}/api/query/Record/GetApiRecordCount", new StringContent("{}"))).Content.ReadAsStringAsync());
+        // the row stands for a refused report
         await _program.Database.Insert(new T_ERROR_FEEDBACK { REQUEST_NO = "REQ40", BARCODE = "M2C00040", RESULT = "Fail", START_TIME = now });
 
         var records = Get<Q.IRecordService>();
         Assert.Equal(1, await records.GetInterfaceRecordCount(null, null, "REQ40", null, null, null, null, null, null));
         Assert.Equal("M2C00040", (await records.GetInterfaceRecordList(null, "feedback", "REQ40", null, "Success", null, null, null, null, null, null, null)).Single().BARCODE);
-        Assert.Equal(1, await records.GetApiRecordCount("管理员", null, "Task", null, null));
-        Assert.Equal("Infeed", (await records.GetApiRecordList("管理员", null, null, null, null, null, null, null)).Single().METHOD);
+        Assert.Equal(2, await records.GetApiRecordCount(null, null, null, null, null));
+        Assert.Equal(("Task", "Infeed"), (await records.GetApiRecordList(null, "Infeed", null, null, null, null, null, null)).Select(r => (r.CONTROLLER_NAME, r.METHOD)).Single());
         Assert.Equal(1, await records.GetErrfeedbackCount(null, "REQ40", null, null, null, null, null, null));
         Assert.Equal("M2C00040", (await records.GetErrfeedbackList(null, null, null, new[] { "Fail" }, null, null, null, null, null, null, null)).Single().BARCODE);
 
@@ -158,6 +161,7 @@ public sealed class QueryJobsTests : IAsyncLifetime
         Assert.Equal(2, await warehouse.GetAreaCount(null, 1));
         Assert.Equal("ASRS1", (await warehouse.GetAreaList(new[] { 100001 }, null, null, null, null)).Single().Code);
         Assert.Equal(1, await warehouse.GetCellCount(null, "Cell", null, null, null, "Disabled", null, null));
+        Assert.Equal(0, await warehouse.GetCellCount(null, null, null, null, null, null, "abc", null));
         Assert.Equal(("01-02-01-01-1", "检修"), (await warehouse.GetCellList(null, null, null, null, null, "Disabled", null, null, null, null, null)).Select(c => (c.Name, c.Tag)).Single());
         Assert.Equal(1, await warehouse.GetEmergencyCount(null, "2", null));
         Assert.Equal("12123", (await warehouse.GetEmergencyList(null, "2", "out")).Single().StationCode);
@@ -175,6 +179,8 @@ public sealed class QueryJobsTests : IAsyncLifetime
 
         var messages = Get<Q.IMessageService>();
         Assert.Equal(1, await messages.GetCount(user, null, null, null, null, false));
+        // a source that is not a number reads as 0, the source of a message sent without one
+        Assert.Equal(1, await messages.GetCount(user, null, "abc", null, null, null));
         var message = (await messages.GetList(user, "盘点", null, null, null, null, null, null)).Single();
         await _program.Call((Cmd.IMessageService s) => s.MarkMessage(user, new[] { message.Id }, true));
         Assert.Equal(true, (await messages.GetItem(user, message.Id)).Flag);

@@ -198,7 +198,10 @@ public sealed class StockJobsTests : IAsyncLifetime
         Assert.Equal((2, null), (count, failure));
         Assert.Equal(new bool?[] { false }, (await Lines("M2C00009")).Select(l => l.STORAGE_LIST_FLAG));
         Assert.Equal(new bool?[] { false, true }, (await Lines("M2C00010")).Select(l => l.STORAGE_LIST_FLAG));
-        Assert.Equal("至少需要一个筛选条件", (await _program.Call<IStockService, (int, Failure)>(s => s.SetQcStatus(1, "unfreeze", null, null, null, null, null, null, null, null, null))).Item2.ErrorMessage);
+        // Without a filter the refusal comes back as the route's JSON.
+        var refused = await _program.Http.PostAsync($"{_program.App.Urls.First()}/api/command/Stock/SetQcStatus", new StringContent("{\"operator\":1,\"operation\":\"unfreeze\"}"));
+        Assert.True(refused.IsSuccessStatusCode);
+        Assert.Contains("至少需要一个筛选条件", await refused.Content.ReadAsStringAsync());
     }
 
     [Fact]

@@ -233,6 +233,16 @@ public sealed class TaskJobsTests : IAsyncLifetime
         Assert.Null(await Run(s => s.CancelAgvApplyOut("REQ12", "u1")));
         Assert.Equal("CallDelete", (await Manage(task.MANAGE_ID)).MANAGE_STATUS);
         Assert.Equal(901, (await Order(task.MANAGE_ID)).CONTROL_STATUS);
+
+        // A request run to its end: at the AGV station the AGV takes the pallet to the request's target.
+        await Store("M2A00013", 3221);
+        Assert.Null((await Run(s => s.AgvApplyOut("REQ13", "RM0001", null, "1", "L6-2", "u1"))).Item2);
+        var id = (await _program.Database.From<T_MANAGE_MAIN>().Where(t => t.REQUEST_NO == "REQ13").Single()).MANAGE_ID;
+        Assert.Null(await Run(s => s.Complete(id)));
+        Assert.Null(await Manage(id));
+        Assert.Equal(22017, await StockCell("M2A00013"));
+        var agv = Assert.Single(await Received("agv"));
+        Assert.Equal(("L6-2", "REQ13"), ((string)agv["target"], (string)agv["requestNo"]));
     }
 
     [Fact]
@@ -301,6 +311,8 @@ public sealed class TaskJobsTests : IAsyncLifetime
         var tasks = (await _program.Database.From<T_MANAGE_MAIN>().Where(t => t.MANAGE_TYPE == "PalletOut").OrderBy(t => t.MANAGE_ID).Select()).ToList();
         Assert.Equal(new[] { "M2C00018:12123", "M2A00018:22123" }, tasks.Select(t => $"{t.STOCK_BARCODE}:{t.END_CELL_ID}"));
         Assert.Equal(2, (await Order(tasks[0].MANAGE_ID)).CONTROL_FUNCTION);
+        var listed = await _program.Call<Mirodor.Application.Query.Interfaces.ITaskService, IEnumerable<Mirodor.Application.Query.ViewModels.Task>>(s => s.GetTaskList(null, null, "ok", null, null, null, null, null, null, null, null));
+        Assert.Equal(new[] { "ok", "ok" }, listed.Select(t => t.QualityState));
     }
 
     [Fact]

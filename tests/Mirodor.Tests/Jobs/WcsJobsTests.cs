@@ -124,6 +124,46 @@ public sealed class WcsJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task AccessInputs_move_report_holds_the_outbound_pallet_at_its_transit_place_until_it_completes()
+    {
+        // An empty pallet put away by the WCS, then sent out; the WCS reports it off its cell (function 3).
+        await Stock("M2C00009", 5, null);
+        var infeed = await Infeed("M2C00009");
+        var cell = (await StoredTask("M2C00009")).END_CELL_ID;
+        await Output(infeed, 999);
+        var (id, failure) = await _program.Call<ITaskService, (int, Failure)>(s => s.PalletOut(new ViewModels.Task { Barcode = "M2C00009", Destination = 12123, Warehouse = 1 }));
+        Assert.Null(failure);
+
+        Assert.Equal(1, (await Request(3, "12123", "M2C00009", id)).REQUEST_STATUS);
+        Assert.Equal(912123, (await StoredTask("M2C00009")).TRANSIT_PLACE);
+        Assert.Equal(912123, (await _program.Database.From<T_STORAGE_MAIN>().Where(s => s.STOCK_BARCODE == "M2C00009").Single()).CELL_ID);
+        var source = await _program.Database.From<T_WH_CELL>().Where(c => c.CELL_ID == cell).Single();
+        Assert.Equal(("0", "Empty"), (source.LOCK_STATUS, source.CELL_STATUS));
+
+        await Output(id, 999);
+        Assert.Equal(12123, (await _program.Database.From<T_STORAGE_MAIN>().Where(s => s.STOCK_BARCODE == "M2C00009").Single()).CELL_ID);
+        Assert.Empty(await _program.Database.From<T_WH_CELL>().Where(c => c.CELL_STATUS == "Full" || c.LOCK_STATUS == "1").Select());
+    }
+
+    [Fact]
+    public async Task AccessInputs_non_pallet_request_conveys_the_pallet_to_the_agv_station_with_the_tag_it_registered()
+    {
+        // Registered with its AGV leg; the WCS reports it at the inbound station (function 14), then done (function 6).
+        const string tag = "{\"isAgv\":\"1\",\"slTarget\":\"L6-2\",\"requestNo\":\"RQ-B1\"}";
+        Assert.Null(await _program.Call<IStockService, Failure>(s => s.Inbound(
+            new ViewModels.Stock { Barcode = "M2A00003", Tag = tag, Lines = new[] { new ViewModels.Stock.Line { Material = 1, Quantity = 1 } } }, null, null)));
+
+        Assert.Equal(1, (await Request(14, "22201", "M2A00003")).REQUEST_STATUS);
+        var task = await StoredTask("M2A00003");
+        Assert.Equal(("Bypass", 29101, "RQ-B1", tag), (task.MANAGE_TYPE, task.END_CELL_ID.Value, task.REQUEST_NO, task.MANAGE_TAG));
+
+        await _program.Http.DeleteAsync($"{_program.Stub}/received");
+        Assert.Equal(1, (await Request(6, "29101", "M2A00003", task.MANAGE_ID)).REQUEST_STATUS);
+        Assert.Null(await StoredTask("M2A00003"));
+        Assert.Contains("L6-2", await _program.Http.GetStringAsync($"{_program.Stub}/received?system=agv"));
+    }
+
+    [Fact]
     public async Task AccessOutputs_running_executes_the_task_and_completed_completes_it()
     {
         await Stock("M2C00006", 1, null);
