@@ -43,10 +43,15 @@ namespace Mirodor.Domain.Task.CommandHandlers
                     long id => await _warehouseRepository.GetCacheByArea((int)id),
                     string name when name.StartsWith("name:") => await _warehouseRepository.GetStationByName(name[5..], command.Warehouse),
                     string name when name.StartsWith("device:") => await _warehouseRepository.GetStationByDevice(name[7..], command.Warehouse),
-                    string name => await _warehouseRepository.GetCacheByArea(Convert.ToInt32(name)),
+                    string name when int.TryParse(name, out var area) => await _warehouseRepository.GetCacheByArea(area),
                     Station name => name,
                     _ => default
                 };
+                if (destinationCache == null)
+                {
+                    await _commandBus.Notify(nameof(command.Destination), "目标位置不正确", command.Destination, cancellationToken: cancellationToken);
+                    return;
+                }
                 // countIndex counts the materials tried. volQty adds up the line counts of chosen
                 // cells when Qty > 0.
                 var countIndex = 0;
@@ -196,8 +201,9 @@ namespace Mirodor.Domain.Task.CommandHandlers
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    await _commandBus.Notify(message: ex.Message, token: cancellationToken);
                     return;
                 }
             }

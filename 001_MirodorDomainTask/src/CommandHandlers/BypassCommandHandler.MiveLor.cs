@@ -79,6 +79,11 @@ namespace Mirodor.Domain.Task.CommandHandlers
                     Models.Station o => o,
                     _ => default
                 };
+                if (original == null)
+                {
+                    await this._commandBus.Notify("Original", "操作位置不正确", command.Original, null, cancellationToken);
+                    return;
+                }
 
                 var warehouse = await this._warehouseRepository.GetWarehouse(original.Warehouse);
 

@@ -43,7 +43,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 }
                 else
                 {
-                    await  commandBus.Execute(new CancelCommand(){Id =command.Id},CancellationToken.None);
+                    await  commandBus.Execute(new CancelCommand(){Id =command.Id, ManualFlg = command.ManualFlg, Operator = command.Operator},CancellationToken.None);
                 }    
             }
             else

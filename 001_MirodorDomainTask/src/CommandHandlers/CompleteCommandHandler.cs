@@ -104,7 +104,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                                     tagObj.Remove("orderInfo");
                                     tagObj.Remove("backupOrderInfo");
                                 }
-                                tagObj["isAgv"].ToString();
+                                tagObj["isAgv"]?.ToString();
 
                                 task.Tag = JsonConvert.SerializeObject(tagObj);
                             }
@@ -174,7 +174,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
 
                         var slTarget = string.Empty;
                         var isSlTarget = string.Empty;
-                        if (!string.IsNullOrEmpty(task.Tag))
+                        if (task.Tag?.StartsWith("{") == true)
                         {
                             var tagObj = JObject.Parse(task.Tag);
                             var isAgv = tagObj.SelectToken("isAgv");
@@ -190,7 +190,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                         var mesg1 = task.Barcode + "出库" + isSlTarget;
                         var mesg2 = "请搬运";
 
-                        if (!string.IsNullOrEmpty(task.Tag))
+                        if (task.Tag?.StartsWith("{") == true)
                         {
                             var tagObj = JObject.Parse(task.Tag);
                             var isAgvObj = tagObj.SelectToken("isAgv");

@@ -116,6 +116,11 @@ namespace Mirodor.Domain.Task.CommandHandlers
                     Station station => station,
                     _ => null
                 };
+                if (destinationCache == null)
+                {
+                    await _commandBus.Notify("Destination", "目标位置不正确", command.Destination, cancellationToken: cancellationToken);
+                    return;
+                }
 
                 // 匹配缓存
                 Station? destination = destinationCache;

@@ -63,7 +63,8 @@ namespace Mirodor.Domain.Task.CommandHandlers
             // Destination can take several forms. An int below 1000 is an area (12). An int above
             // 1000 is a device code passed as text, so 2001 becomes "2001". A long is an area.
             // "name:" and "device:" strings are looked up with the prefix cut off. Any other
-            // string is read as an area number, so "12" gives area 12. A Station is used as is.
+            // string is read as an area number, so "12" gives area 12. A Station is used as is. A
+            // destination that is none of these or is not found is refused.
             // The pallet type returned by the barcode interpreter is kept for the destination
             // check further down.
             if (command.ValidationResult.IsValid)
@@ -111,11 +112,16 @@ namespace Mirodor.Domain.Task.CommandHandlers
                     // 下发的目标目录是带有冒号的字符串，根据冒号前面的字符内容进行分支处理，多种查找策略
                     string station when station.StartsWith("name:") => await _warehouseRepository.GetStationByName(station[5..], command.Warehouse),
                     string station when station.StartsWith("device:") => await _warehouseRepository.GetStationByDevice(station[7..], command.Warehouse),
-                    string station => await _warehouseRepository.GetCacheByArea(Convert.ToInt32(station)),
+                    string station when int.TryParse(station, out var area) => await _warehouseRepository.GetCacheByArea(area),
                     // 下发的目标地址本身就是站台时直接返回
                     Station station => station,
                     _ => null
                 };
+                if (destinationCache == null)
+                {
+                    await _commandBus.Notify("Destination", "目标位置不正确", command.Destination, cancellationToken: cancellationToken);
+                    return;
+                }
 
                 // 匹配缓存
                 Station? destination = destinationCache;

@@ -58,10 +58,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 var task = await _taskRepository.GetTask(command.Id);
 
                 //滚筒终止后通知系统重新下发
-                if (taskState == TaskState.Wcsgot)
+                if (taskState == TaskState.Wcsgot && task != null)
                 {
                     // The task is read after the status update. A Wcsgot state asks the stock
-                    // system to resend the task, passing "1".
+                    // system to resend the task, passing "1"; an unknown task is left alone.
                     await _stockProxy.Reupload(task.Type.ToString(), task.Barcode, task.RequestNo, "1");
                 }
             }

@@ -30,8 +30,7 @@ public sealed class SetTaskState
         if (taskId <= 0)
         {
 
-            // Lookup failures are swallowed. taskId then keeps its non-positive value and the
-            // command is still sent.
+            // A lookup failure is notified and no command is sent.
             try
             {
                 var task = await _taskRepository.GetTaskByBarcode(barcode);
@@ -42,8 +41,11 @@ public sealed class SetTaskState
                 }
 
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                await _commandBus.Notify(nameof(barcode), ex.Message);
+                return;
+            }
         }
         await _commandBus.Execute(new SetTaskStateCommand
         {

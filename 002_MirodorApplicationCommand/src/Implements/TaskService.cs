@@ -372,7 +372,7 @@ namespace Mirodor.Application.Command.Implements
 
         public async Task<Failure> AutoPalletOut()
         {
-            var result = new Failure();
+            Failure result = null;
             var lsStation = new List<string>
             {
                 "12123", "22123"
@@ -399,8 +399,9 @@ namespace Mirodor.Application.Command.Implements
                 var hash = command.GetHashCode();
                 _logger.LogInformation("过程[{Hash}]开始：{device}自动处理空托盘出库。", hash, device);
                 stopwatch.Start();
-                result = await _cluster.GetGrain<IAggregateGrain>(Guid.Empty).AutoPalletOut(command);
-                if (result != null) _logger.LogWarning("过程[{Hash}]中断：{Failure}。", hash, result);
+                var failure = await _cluster.GetGrain<IAggregateGrain>(Guid.Empty).AutoPalletOut(command);
+                if (failure != null) _logger.LogWarning("过程[{Hash}]中断：{Failure}。", hash, failure);
+                result ??= failure;
                 _logger.LogInformation("过程[{Hash}]结束：耗时{TimeSpan}ms。", hash, stopwatch.ElapsedMilliseconds);
             }
 

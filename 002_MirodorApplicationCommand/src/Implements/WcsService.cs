@@ -67,7 +67,7 @@ namespace Mirodor.Application.Command.Implements
                     _logger.LogInformation("过程[{Hash}]开始：WCS申请：ID[{Id}]，类型[{Function}]，设备[{Device}]，条码[{Barcode}]，参数[{Parameters}]", hash, item.Id, item.Function, item.Device, item.Barcode, item.Parameters);
 
                     // One Stopwatch serves all items: it is started here and zeroed by Reset after
-                    // the end line.
+                    // the end line or the exception.
                     watch.Start();
 
                     try
@@ -112,6 +112,7 @@ namespace Mirodor.Application.Command.Implements
                         // An exception in one item is logged at Debug level and the loop moves on
                         // to the next item.
                         _logger.LogDebug("过程[{Hash}]异常：原因:{0}", hash, ex.Message);
+                        watch.Reset();
                     }
                 }
 
@@ -171,6 +172,7 @@ namespace Mirodor.Application.Command.Implements
                     catch (Exception e)
                     {
                         _logger.LogDebug("过程[{Hash}]异常：原因:{0}", hash, e.Message);
+                        watch.Reset();
                     }
                 }
 
@@ -193,15 +195,23 @@ namespace Mirodor.Application.Command.Implements
 
                     watch.Start();
 
-                    var result = await grain.SyncStation(sync); // 通知：反馈到 Manage 任务 via Grain  
-                    if (result is not null)
+                    try
                     {
-                        // A station failure is only logged; no task state is changed.
-                        _logger.LogWarning("过程[{Hash}]中断：{Failure}。", hash, result);
-                    }
+                        var result = await grain.SyncStation(sync); // 通知：反馈到 Manage 任务 via Grain  
+                        if (result is not null)
+                        {
+                            // A station failure is only logged; no task state is changed.
+                            _logger.LogWarning("过程[{Hash}]中断：{Failure}。", hash, result);
+                        }
 
-                    _logger.LogInformation("过程[{Hash}]结束：耗时{TimeSpan}ms。", hash, watch.ElapsedMilliseconds);
-                    watch.Reset();
+                        _logger.LogInformation("过程[{Hash}]结束：耗时{TimeSpan}ms。", hash, watch.ElapsedMilliseconds);
+                        watch.Reset();
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.LogDebug("过程[{Hash}]异常：原因:{0}", hash, e.Message);
+                        watch.Reset();
+                    }
                 }
 
             }

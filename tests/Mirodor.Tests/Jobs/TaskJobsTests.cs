@@ -63,6 +63,10 @@ public sealed class TaskJobsTests : IAsyncLifetime
         Assert.Equal(("Outfeed", 1211, 12123), (task.MANAGE_TYPE, task.START_CELL_ID, task.END_CELL_ID));
         Assert.Equal("1", (await Cell(1211)).LOCK_STATUS);
         Assert.Equal(2, (await Order(id)).CONTROL_FUNCTION);
+
+        await Store("M1G00012", 1221);
+        (_, failure) = await Run(s => s.Outfeed(new ViewModels.Task { Warehouse = 1, Barcode = "M1G00012", Destination = "device:99999" }));
+        Assert.Equal("目标位置不正确", failure.ErrorMessage);
     }
 
     [Fact]
@@ -119,6 +123,12 @@ public sealed class TaskJobsTests : IAsyncLifetime
     [Fact]
     public async Task Complete_by_hand_stores_the_pallet_at_the_station_and_frees_the_cell()
     {
+        // The tag of an outbound task is kept in its record, with the completion by hand added.
+        var applied = await ApplyOut("M2A00007", 3211, "device:22123", null, "{\"orderInfo\":\"O7\"}");
+        Assert.Null(await Run(s => s.Complete(applied)));
+        Assert.Contains("\"orderInfo\":\"O7\"", (await Record("M2A00007")).RECORD_TAG);
+
+
         await Store("M1G00007", 1211);
         var (id, _) = await Run(s => s.Outfeed(new ViewModels.Task { Warehouse = 1, Barcode = "M1G00007", Destination = "device:12123" }));
 
@@ -204,6 +214,10 @@ public sealed class TaskJobsTests : IAsyncLifetime
         Assert.Equal(("ApplyOut", "M2C00010", 1211, 12123), (task.MANAGE_TYPE, task.STOCK_BARCODE, task.START_CELL_ID, task.END_CELL_ID));
         Assert.Equal("1", (await Cell(1211)).LOCK_STATUS);
         Assert.Equal(2, (await Order(id)).CONTROL_FUNCTION);
+
+        // A station's id is no area.
+        (_, failure) = await Run(s => s.ApplyOut(new ViewModels.Task { Warehouse = 1, Materials = new[] { 1 }, Destination = 12123, Transaction = "ApplyOut" }));
+        Assert.Equal("目标位置不正确", failure.ErrorMessage);
     }
 
     [Fact]
@@ -216,6 +230,10 @@ public sealed class TaskJobsTests : IAsyncLifetime
         var task = await Manage(id);
         Assert.Equal(("PalletOut", 1211, 12123), (task.MANAGE_TYPE, task.START_CELL_ID, task.END_CELL_ID));
         Assert.Equal(2, (await Order(id)).CONTROL_FUNCTION);
+
+        await Store("M2C00021", 1221, 5);
+        foreach (var destination in new object[] { "device:99999", "L1" })
+            Assert.Equal("目标位置不正确", (await Run(s => s.PalletOut(new ViewModels.Task { Warehouse = 1, Barcode = "M2C00021", Destination = destination }))).Item2.ErrorMessage);
     }
 
     [Fact]

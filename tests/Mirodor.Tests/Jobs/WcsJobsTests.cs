@@ -103,6 +103,11 @@ public sealed class WcsJobsTests : IAsyncLifetime
 
         Assert.Equal((2, "可用极片数量(0),不满足需求数量(1)"), (request.REQUEST_STATUS, request.ERROR_TEXT));
         Assert.Empty(await _program.Database.From<T_MANAGE_MAIN>().Select());
+
+        // A non-pallet reported at a station the warehouse lacks; a state reported for a task that is gone changes nothing.
+        var unknown = await Request(14, "22999", "M2A00004");
+        Assert.Equal((2, "操作位置不正确"), (unknown.REQUEST_STATUS, unknown.ERROR_TEXT));
+        Assert.Equal(1, (await Request(11, "12201", null, 999, parameters: "Wcsgot")).REQUEST_STATUS);
     }
 
     [Fact]
@@ -180,6 +185,13 @@ public sealed class WcsJobsTests : IAsyncLifetime
         Assert.Equal((999, true), (order.PRE_STATUS.Value, order.END_TIME.HasValue));
         Assert.Equal(cell, (await _program.Database.From<T_STORAGE_MAIN>().Where(s => s.STOCK_BARCODE == "M2C00006").Single()).CELL_ID);
         Assert.Equal("Full", (await _program.Database.From<T_WH_CELL>().Where(c => c.CELL_ID == cell).Single()).CELL_STATUS);
+
+        // An outbound task whose tag is plain text: completed, the station's LED shows it.
+        await Stock("M2C00016", 5, 1211);
+        var (outbound, failure) = await _program.Call<ITaskService, (int, Failure)>(s => s.PalletOut(new ViewModels.Task { Barcode = "M2C00016", Destination = 12123, Warehouse = 1, Tag = "plain" }));
+        Assert.Null(failure);
+        await Output(outbound, 999);
+        Assert.Contains("M2C00016出库", await _program.Http.GetStringAsync($"{_program.Stub}/received?system=led"));
     }
 
     [Fact]
