@@ -156,6 +156,10 @@ public class QueryTests
         await Record("ApplyOut", "2001-02-06 09:00", a, 3);
         await Record("Infeed", "2001-02-07 08:00", a, 1);
         await Record("PalletOut", "2001-02-12 08:00", b, 2);
+        // interface calls received (in) and sent (out), a failed one among them; 2001-04-02 is a Monday
+        var calls = new List<int>();
+        foreach (var (direction, no, day, success) in new[] { ("0", "Received", 2, 1), ("0", "Received", 2, 1), ("0", "Received", 2, 0), ("0", "Received", 3, 1), ("1", mark + "1", 2, 1), ("1", mark + "2", 2, 0), ("1", mark + "3", 3, 1) })
+            calls.Add((int)await Db.Insert(new T_INTERFACE_RECORD { DIRECTION = direction, REQUEST_NO = no, RESULT = success == 1 ? "Success" : "Fail", SUCCESS = success, CHECK_SINGLE = "0", REQUEST_TIME = new DateTime(2001, 4, day, 10, 0, 0) }));
         try
         {
             var service = Get<IRecordService>();
@@ -195,6 +199,19 @@ public class QueryTests
             Assert.Equal(new[] { 3 }, month.inData["入库托盘数"]);
             Assert.Equal(new[] { 2 }, month.outData["出库托盘数"]);
 
+            // the interface call statistics: per day, in and out apart, the whole week and month, failed requests per day
+            var log = (Application.Query.Implements.RecordService)service;
+            DateTime Apr(int day) => new(2001, 4, day);
+            List<string> days = new() { "2001-04-02", "2001-04-03" };
+            TimeSpan first = TimeSpan.Zero, last = new(23, 59, 59);
+            async Task<string> Of(Task<object> statistics, string name) => string.Join(",", Json(await statistics).GetProperty("statisticsData").GetProperty(name).EnumerateArray());
+            Assert.Equal("3,1", await Of(log.GetInRecordStatistics(Apr(2), Apr(4), days, false, "day", first, last), "count"));
+            Assert.Equal("2,1", await Of(log.GetOutRecordStatistics(Apr(2), Apr(4), days, false, "day", first, last), "count"));
+            Assert.Equal("4", await Of(log.GetInRecordStatistics(Apr(2), Apr(9).AddSeconds(-1), new() { "2001-04-02" }, false, "week", first, last), "count"));
+            Assert.Equal("4", await Of(log.GetInRecordStatistics(Apr(1), Apr(30).Add(last), new() { "2001-04" }, false, "month", first, last), "count"));
+            Assert.Equal("1,0", await Of(log.GetInRecordStatisticsByStock(Apr(2), Apr(4), days, false, "day", first, last), "errorCount"));
+            Assert.Equal("1,0", await Of(log.GetOutRecordStatisticsByStock(Apr(2), Apr(4), days, false, "day", first, last), "errorCount"));
+
             // the record list over the same rows: transaction IN list, start or end area
             var stock = Get<IStockService>();
             Assert.Equal(3, await stock.GetRecordCount(barcode: mark, transaction: new[] { "Infeed" }));
@@ -203,6 +220,7 @@ public class QueryTests
         }
         finally
         {
+            await Db.From<T_INTERFACE_RECORD>().Where(r => calls.Contains(r.ID)).Delete();
             await Db.From<T_RECORD_LIST>().Where(l => records.Contains(l.RECORD_ID.Value)).Delete();
             await Db.From<T_RECORD_MAIN>().Where(r => records.Contains(r.RECORD_ID)).Delete();
             await Db.From<T_GOODS_MAIN>().Where(g => g.GOODS_ID == a || g.GOODS_ID == b).Delete();

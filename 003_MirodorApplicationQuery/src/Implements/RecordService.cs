@@ -194,7 +194,7 @@ namespace Mirodor.Application.Query.Implements
                          Count = Function.Count(r.ID),
                          ErrorCount = Function.Availability(Function.Case.When(r.RESULT == "Success").Then(1).Else(0)).Default(0).Sum(),
                          SpareCount = Function.Availability(Function.Case.When(r.RESULT == "WMSSpare").Then(1).Else(0)).Default(0).Sum()
-                     }).OrderBy(r => r.Date)).Select(r => new RecordStatisticsData
+                     }).GroupBy(r => r.Date).OrderBy(r => r.Date)).Select(r => new RecordStatisticsData
                      {
                          Date = r.Date,
                          CountBatch = r.CountBatch,
@@ -276,7 +276,7 @@ namespace Mirodor.Application.Query.Implements
         public async Task<object> GetInRecordStatisticsByStock(DateTime requestTimeFrom, DateTime requestTimeTo, List<string> xDates, bool bAC, string statisticsType, TimeSpan pickTimeFrom, TimeSpan pickTimeTo)
         {
             var statistics = new List<RecordStatisticsData>(); //定义一个统计的列表
-            var query = "SELECT DATE,0 as Countsingle,count(1) as countBatch, count(1) as count, sum(case when success_count>0 then 1 else 0 end) as ErrorCount ,0 as SpareCount  from (" +
+            var query = "SELECT DATE,0 as Countsingle,count(1) as countBatch, count(1) as count, sum(case when success_count=0 then 1 else 0 end) as ErrorCount ,0 as SpareCount  from (" +
                     "SELECT STR_TO_DATE(DATE_FORMAT(r.REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\")  Date , sum(success) success_count ,count(1) count from T_INTERFACE_RECORD r " +
                     "where REQUEST_NO ='Received' and DIRECTION = '0'  " + createTimeWhereQuery(requestTimeFrom, requestTimeTo, bAC, pickTimeFrom, pickTimeTo) +
                     "group by  STR_TO_DATE(DATE_FORMAT(r.REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\")  ,r.REQUEST_NO,r.DIRECTION,r.RESULT" +
@@ -285,7 +285,7 @@ namespace Mirodor.Application.Query.Implements
                         (await _database.Query<dynamic>(query)).ToArray()
                     .Select(r => new RecordStatisticsData
                     {
-                        Date = r.DATE,
+                        Date = ((DateTime)r.DATE).ToString(statisticsType == "month" ? "yyyy-MM" : "yyyy-MM-dd"),
                         CountBatch = int.Parse(r.countBatch.ToString()),
                         CountSingle = int.Parse(r.Countsingle.ToString()),
                         Count = int.Parse(r.count.ToString()),
@@ -358,7 +358,7 @@ namespace Mirodor.Application.Query.Implements
                          Count = Function.Count(r.ID),
                          ErrorCount = Function.Availability(Function.Case.When(r.RESULT == "Success").Then(1).Else(0)).Default(0).Sum(),
                          SpareCount = Function.Availability(Function.Case.When(r.RESULT == "WMSSpare").Then(1).Else(0)).Default(0).Sum()
-                     }).OrderBy(r => r.Date)).Select(r => new RecordStatisticsData
+                     }).GroupBy(r => r.Date).OrderBy(r => r.Date)).Select(r => new RecordStatisticsData
                      {
                          Date = r.Date,
                          CountBatch = r.CountBatch,
@@ -439,7 +439,7 @@ namespace Mirodor.Application.Query.Implements
         public async Task<object> GetOutRecordStatisticsByStock(DateTime requestTimeFrom, DateTime requestTimeTo, List<string> xDates, bool bAC, string statisticsType, TimeSpan pickTimeFrom, TimeSpan pickTimeTo)
         {
             var statistics = new List<RecordStatisticsData>(); //定义一个统计的列表
-            var query = "SELECT DATE,0 as Countsingle,count(1) as countBatch,count(1) as count, sum(case when success_count>0 then 1 else 0 end) as ErrorCount ,0 as SpareCount  from (" +
+            var query = "SELECT DATE,0 as Countsingle,count(1) as countBatch,count(1) as count, sum(case when success_count=0 then 1 else 0 end) as ErrorCount ,0 as SpareCount  from (" +
                     "SELECT STR_TO_DATE(DATE_FORMAT(REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") Date, sum(success) success_count   from T_INTERFACE_RECORD r " +
                     "where REQUEST_NO !='Received' and DIRECTION = '1' " + createTimeWhereQuery(requestTimeFrom, requestTimeTo, bAC, pickTimeFrom, pickTimeTo) +
                     "group by  STR_TO_DATE(DATE_FORMAT(REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") ,r.REQUEST_NO,r.DIRECTION,r.RESULT" +
@@ -448,7 +448,7 @@ namespace Mirodor.Application.Query.Implements
                         (await _database.Query<dynamic>(query)).ToArray()
                     .Select(r => new RecordStatisticsData
                     {
-                        Date = r.DATE,
+                        Date = ((DateTime)r.DATE).ToString(statisticsType == "month" ? "yyyy-MM" : "yyyy-MM-dd"),
                         CountBatch = int.Parse(r.countBatch.ToString()),
                         CountSingle = int.Parse(r.Countsingle.ToString()),
                         Count = int.Parse(r.count.ToString()),
@@ -535,12 +535,14 @@ namespace Mirodor.Application.Query.Implements
                     case "week":
                         var strNow_w = (Convert.ToInt32(pickTimeFrom.Value.TotalSeconds) + 86400 * (int)requestTimeFrom.DayOfWeek).ToString();
                         var strEnd_w = (Convert.ToInt32(pickTimeTo.Value.TotalSeconds) + 86400 * (int)requestTimeTo.DayOfWeek).ToString();
-                        schema = schema.Where(r => (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) >= strNow_w);
-                        schema = schema.Where(r => (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) <= strEnd_w);
+                        // 周日为0，开始晚于结束时时段跨过周末，取两段之并
+                        var wrap_w = Convert.ToInt32(strNow_w) > Convert.ToInt32(strEnd_w);
+                        schema = schema.Where(r => (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) >= strNow_w || wrap_w && (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) <= strEnd_w);
+                        schema = schema.Where(r => (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) <= strEnd_w || wrap_w && (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) >= strNow_w);
                         break;
                     case "month":
-                        schema = schema.Where(r => Function.From(r.REQUEST_TIME, "%d %H:%i:%s") >= ((int)requestTimeFrom.Day * 86400 + Convert.ToInt32(pickTimeFrom.Value.TotalSeconds)).ToString());
-                        schema = schema.Where(r => Function.From(r.REQUEST_TIME, "%d %H:%i:%s") <= ((int)requestTimeTo.Day * 86400 + Convert.ToInt32(pickTimeTo.Value.TotalSeconds)).ToString());
+                        schema = schema.Where(r => Function.From(r.REQUEST_TIME, "%d %H:%i:%s") >= requestTimeFrom.ToString("dd ") + pickTimeFrom.Value.ToString());
+                        schema = schema.Where(r => Function.From(r.REQUEST_TIME, "%d %H:%i:%s") <= requestTimeTo.ToString("dd ") + pickTimeTo.Value.ToString());
                         break;
                 }
             }
@@ -551,7 +553,7 @@ namespace Mirodor.Application.Query.Implements
         {
             var schema = _database.From<T_INTERFACE_RECORD>();
             schema = schema
-               .Where(r => r.DIRECTION == "0" || (r.DIRECTION == "1" && r.REQUEST_NO != "Received"))
+               .Where(r => r.DIRECTION == "1" && r.REQUEST_NO != "Received")
                .Where(r => r.REQUEST_TIME >= requestTimeFrom && r.REQUEST_TIME <= requestTimeTo);
             // 根据统计条件来进行查询
             if (bAC)
@@ -579,12 +581,14 @@ namespace Mirodor.Application.Query.Implements
                     case "week":
                         var strNow_w = (Convert.ToInt32(pickTimeFrom.Value.TotalSeconds) + 86400 * (int)requestTimeFrom.DayOfWeek).ToString();
                         var strEnd_w = (Convert.ToInt32(pickTimeTo.Value.TotalSeconds) + 86400 * (int)requestTimeTo.DayOfWeek).ToString();
-                        schema = schema.Where(r => (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) >= strNow_w);
-                        schema = schema.Where(r => (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) <= strEnd_w);
+                        // 周日为0，开始晚于结束时时段跨过周末，取两段之并
+                        var wrap_w = Convert.ToInt32(strNow_w) > Convert.ToInt32(strEnd_w);
+                        schema = schema.Where(r => (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) >= strNow_w || wrap_w && (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) <= strEnd_w);
+                        schema = schema.Where(r => (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) <= strEnd_w || wrap_w && (Function.From(r.REQUEST_TIME, "%w")) * 86400 + (Function.From(r.REQUEST_TIME, "%H")) * 3600 + (Function.From(r.REQUEST_TIME, "%i")) * 60 + (Function.From(r.REQUEST_TIME, "%s")) >= strNow_w);
                         break;
                     case "month":
-                        schema = schema.Where(r => Function.From(r.REQUEST_TIME, "%d %H:%i:%s") >= ((int)requestTimeFrom.Day * 86400 + Convert.ToInt32(pickTimeFrom.Value.TotalSeconds)).ToString());
-                        schema = schema.Where(r => Function.From(r.REQUEST_TIME, "%d %H:%i:%s") <= ((int)requestTimeTo.Day * 86400 + Convert.ToInt32(pickTimeTo.Value.TotalSeconds)).ToString());
+                        schema = schema.Where(r => Function.From(r.REQUEST_TIME, "%d %H:%i:%s") >= requestTimeFrom.ToString("dd ") + pickTimeFrom.Value.ToString());
+                        schema = schema.Where(r => Function.From(r.REQUEST_TIME, "%d %H:%i:%s") <= requestTimeTo.ToString("dd ") + pickTimeTo.Value.ToString());
                         break;
                 }
             }
