@@ -142,6 +142,7 @@ namespace Mirodor.Application.Query.Implements
                 manageOutSchema.Where(r => r.END_AREA_ID == area);
             }
             var ManageAreaOutNum = (await manageOutSchema
+                 .Where(r => r.BEGIN_TIME >= DateTime.Now.Date && r.BEGIN_TIME <= DateTime.Now.Date.AddDays(1))
                  .Where(r => r.START_AREA_ID == 1 || r.START_AREA_ID == 6)
                  .Single(r => new { Count = Function.Count(r.MANAGE_ID) })).Count;
 
@@ -185,7 +186,7 @@ namespace Mirodor.Application.Query.Implements
             decimal[] out_qty = new decimal[week.Length];
             for (int i = 0; i < week.Length; i++)
             {
-                var l = from n in stockinList where n.name == week[i] select n;
+                var l = from n in stockinList where n.name == DateTime.Now.Date.AddDays(i - 6).ToString("yyyy-MM-dd") select n;
                 if (l.Count() > 0)
                 {
 
@@ -199,7 +200,7 @@ namespace Mirodor.Application.Query.Implements
                     }
                 }
 
-                var l2 = from n in stockoutList where n.name == week[i] select n;
+                var l2 = from n in stockoutList where n.name == DateTime.Now.Date.AddDays(i - 6).ToString("yyyy-MM-dd") select n;
                 if (l2.Count() > 0)
                 {
                     try

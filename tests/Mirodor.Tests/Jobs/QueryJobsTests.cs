@@ -133,6 +133,9 @@ public sealed class QueryJobsTests : IAsyncLifetime
         Assert.Equal(("1", "1"), (Series(day, "inData", "入库EA"), Series(day, "outData", "出库EA")));
         var month = Json(await records.RecordStatistics(now.Date, now.Date, "month", false, "pallet"));
         Assert.Equal(("1", "1"), (Series(month, "inData", "入库托盘数"), Series(month, "outData", "出库托盘数")));
+        // the dashboard's seven-day trend ends with today
+        var board = Json(await ((Mirodor.Application.Query.Implements.StatisticsService)Get<Q.IStatisticsService>()).Statistics(null));
+        Assert.True(board.GetProperty("manage_his_receipts_data")[6].GetDecimal() > 0 && board.GetProperty("manage_his_consignment_data")[6].GetDecimal() > 0);
     }
 
     [Fact]
