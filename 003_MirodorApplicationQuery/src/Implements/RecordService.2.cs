@@ -78,7 +78,7 @@ public sealed partial class RecordService : IRecordService
         $" and TIME(r.REQUEST_TIME) between '{pickTimeFrom:hh\\:mm\\:ss}' and '{pickTimeTo:hh\\:mm\\:ss}' ";
 
     #region 内部类
-    public class RecordStatisticsData
+    public partial class RecordStatisticsData
     {
         public string Name { get; set; } = default!;
         public int[] Data { get; set; } = default!;

@@ -106,4 +106,10 @@ public sealed partial class RecordService : IRecordService
 
         return databaseRecords;
     }
+
+    public partial class RecordStatisticsData
+    {
+        public int TotalCount { get; set; }
+        public int NormalCount { get; set; }
+    }
 }

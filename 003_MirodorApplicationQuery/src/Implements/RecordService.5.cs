@@ -92,7 +92,7 @@ namespace Mirodor.Application.Query.Implements
                         timeSelect = key.timeSelect,
                         xDate = key.xDate,
                         value = TG?.Count() ?? 0
-                    }).Where(result => 0 <= (pickTimeFrom - result.timeSelect).TotalSeconds && 0 > (pickTimeTo - result.timeSelect).TotalSeconds);
+                    }).Where(result => 0 <= (pickTimeFrom - DateTime.Parse(result.timeSelect).TimeOfDay).TotalSeconds && 0 > (pickTimeTo - DateTime.Parse(result.timeSelect).TimeOfDay).TotalSeconds);
                 baseResult = new List<dynamic>(setDt);
             }
 
@@ -116,7 +116,7 @@ namespace Mirodor.Application.Query.Implements
             return result.OrderBy(x => x.timeSelect);
         }
 
-        public class RecordStatisticsData
+        public partial class RecordStatisticsData
         {
             public string timeSelect { get; set; }
             public string xDate { get; set; }
