@@ -23,7 +23,7 @@ namespace Mirodor.Application.Query.Implements {
             var tempArae = area ?? 0;
             var manage_his_xAxis_data = new string[8];//24小时走势图x轴标签
             var itemList = await db.Schema<V_SYS_ITEM_LIST, V_STORAGE_LIST>().MapTo()
-                .Join<V_STORAGE_LIST>((a, b) => a.ITEM_NO == b.ITEM_NO, inv => inv.AREA_ID == tempArae)
+                .Join<V_STORAGE_LIST>((a, b) => a.ITEM_NO == b.ITEM_NO, inv => tempArae == 0 || inv.AREA_ID == tempArae)
                 .Query<V_SYS_ITEM_LIST>();
             var storageList = await db.Schema<V_STORAGE_LIST>().MapTo().WhereIf(tempArae > 0, storage => storage.AREA_ID == tempArae)
                 .Query();
@@ -48,7 +48,7 @@ namespace Mirodor.Application.Query.Implements {
                 manage_his_xAxis_data[i] = DateTime.Now.AddDays(dayOne).ToString("MM/dd");
             }
             var recordIds = await db.Schema<V_RECORD_LIST, V_RECORD>().MapTo()
-              .Join<V_RECORD>((a, b) => a.RECORD_ID == b.RECORD_ID, inv => inv.AREA_ID == area)
+              .Join<V_RECORD>((a, b) => a.RECORD_ID == b.RECORD_ID, inv => area == null || inv.AREA_ID == area)
               .Query<V_RECORD_LIST>();
             var record_his_inData = new decimal[8];//出入库走势图数据
             var record_his_outData = new decimal[8];
@@ -63,19 +63,19 @@ namespace Mirodor.Application.Query.Implements {
                     if (timeType)
                     {
                         //需要查询昨天的时间判断  
-                        if ((item as V_RECORD_LIST).OPER_TYPE_NAME == "入库" && (item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i-1+record_his_one).Date))
+                        if ((item as V_RECORD_LIST).OPER_TYPE_NAME == "入库" && (item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i-1+record_his_one).Date) && !(item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i-2+record_his_one).Date))
                         {
                             record_his_inData[i]++;
-                        } else if ((item as V_RECORD_LIST).OPER_TYPE_NAME == "出库" && (item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i-1+record_his_one).Date)) {
+                        } else if ((item as V_RECORD_LIST).OPER_TYPE_NAME == "出库" && (item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i-1+record_his_one).Date) && !(item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i-2+record_his_one).Date)) {
                             record_his_outData[i]++;
                         } 
                     } else
                     {
-                        if ((item as V_RECORD_LIST).OPER_TYPE_NAME == "入库" && (item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i+record_his_one).Date))
+                        if ((item as V_RECORD_LIST).OPER_TYPE_NAME == "入库" && (item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i+record_his_one).Date) && !(item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i-1+record_his_one).Date))
                         {
                             record_his_inData[i]++;
                         }
-                        else if ((item as V_RECORD_LIST).OPER_TYPE_NAME == "出库" && (item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i+record_his_one).Date))
+                        else if ((item as V_RECORD_LIST).OPER_TYPE_NAME == "出库" && (item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i+record_his_one).Date) && !(item as V_RECORD_LIST).CREATE_TIME.ToDateTime(default).IsEarly(DateTime.Now.AddDays(-i-1+record_his_one).Date))
                         {
                             record_his_outData[i]++;
                         }
@@ -85,7 +85,7 @@ namespace Mirodor.Application.Query.Implements {
 
             }
             var manageIds = await db.Schema<V_MANAGE_MAIN, V_STORAGE>()
-                .Join<V_STORAGE>((a, b) => a.STOCK_ID == b.STOCK_ID, inv => inv.AREA_ID == area)
+                .Join<V_STORAGE>((a, b) => a.STOCK_ID == b.STOCK_ID, inv => area == null || inv.AREA_ID == area)
                 .Query<V_MANAGE_MAIN>(Query.Body<V_MANAGE_MAIN>(m => m.MANAGE_KIND == 2 && m.MANAGE_STATUS == "1" && m.OPER_STATE == "1"));
             var manageList = manageIds.Select(r => new V_MANAGE_MAIN { STOCK_BARCODE = r.STOCK_BARCODE, START_CELL_NAME = r.START_CELL_NAME, MANAGE_REMARK = r.MANAGE_REMARK });
             var carryList = (await db.Query<Dictionary<string, string>>("select  *  from  DBO.V_MANAGE_CARRY_COUNT")).ToDynamics();
@@ -93,19 +93,19 @@ namespace Mirodor.Application.Query.Implements {
             {
                 foreach (var carryItem in carryList)
                 {
-                    carryNumList.Add(carryItem.CARRY_WAY_ID);
-                    maxNum += carryItem.CARRY_COUNT;
+                    carryNumList.Add(Convert.ToInt32(carryItem.CARRY_WAY_ID));
+                    maxNum += Convert.ToInt32(carryItem.CARRY_COUNT);
                 }
                 indList.Add(new int[2] { maxNum1, maxNum });
                 maxNum1 = maxNum;
             }
             var manageAllList = await db.Schema<V_MANAGE_MAIN, V_STORAGE>()
-                .Join<V_STORAGE>((a, b) => a.STOCK_ID == b.STOCK_ID, inv => inv.AREA_ID == area)
+                .Join<V_STORAGE>((a, b) => a.STOCK_ID == b.STOCK_ID, inv => area == null || inv.AREA_ID == area)
                 .Query<V_MANAGE_MAIN>(Query.Body<V_MANAGE_MAIN>(m => m.MANAGE_KIND == 2 && m.MANAGE_STATUS == "1" && m.OPER_STATE == "1"));
             var manageAllNum = manageAllList.Count();
 
             var manageRemarkIds = await db.Schema<V_MANAGE_MAIN, V_STORAGE>()
-              .Join<V_STORAGE>((a, b) => a.STOCK_ID == b.STOCK_ID, inv => inv.AREA_ID == area)
+              .Join<V_STORAGE>((a, b) => a.STOCK_ID == b.STOCK_ID, inv => area == null || inv.AREA_ID == area)
               .Query<V_MANAGE_MAIN>(Query.Body<V_MANAGE_MAIN>(m => m.MANAGE_KIND == 2 && m.MANAGE_STATUS == "1" && m.OPER_STATE == "1"));
             var manageRemarkList = manageRemarkIds.Select(r => new v<string>($"{r.STOCK_BARCODE}-{r.START_CELL_NAME}-{r.MANAGE_REMARK}"));
             var data = new
