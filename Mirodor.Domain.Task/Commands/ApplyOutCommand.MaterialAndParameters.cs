@@ -1,7 +1,5 @@
 namespace Mirodor.Domain.Task.Commands
 {
-    // Not brought from this piece: its repeats of the members in ApplyOutCommand.cs, and its rules
-    // that Warehouse and Barcode be non-empty, which would refuse all three of its senders.
     /// <summary>
     /// 出库申请
     /// </summary>
