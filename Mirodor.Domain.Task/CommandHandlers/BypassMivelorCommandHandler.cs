@@ -139,29 +139,29 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 command.Destination = destination.Id;
                 command.Timestamp ??= DateTime.Now;
 
-                var rsBypassCommand = this._mapper.Map<BypassMivelorExecutingEvent>(command);
-                rsBypassCommand.Original = original;
-                rsBypassCommand.Destination = destination;
+                var executingEvent = this._mapper.Map<BypassMivelorExecutingEvent>(command);
+                executingEvent.Original = original;
+                executingEvent.Destination = destination;
 
                 // 设置程序化请求
-                await this._commandBus.Trigger(rsBypassCommand, cancellationToken);
+                await this._commandBus.Trigger(executingEvent, cancellationToken);
 
                 // 设备下架没有后续过程
                 if (!this._notifications.Any())
                 {
                     // 保存任务
-                    var rsTask = this._mapper.Map<Models.Task>(command);
-                    rsTask.Type = TaskType.Bypass;
-                    rsTask.RequestNo = requestNo;
-                    var id = await this._taskRepository.CreateTask(rsTask);
+                    var task = this._mapper.Map<Models.Task>(command);
+                    task.Type = TaskType.Bypass;
+                    task.RequestNo = requestNo;
+                    var id = await this._taskRepository.CreateTask(task);
                     this.Output("Id", id);
 
-                    var rbCommand = this._mapper.Map<BypassMivelorSuccessEvent>(command);
-                    rbCommand.Original = original;
-                    rbCommand.Destination = destination;
+                    var successEvent = this._mapper.Map<BypassMivelorSuccessEvent>(command);
+                    successEvent.Original = original;
+                    successEvent.Destination = destination;
 
                     //设置终态为已完成
-                    await this._commandBus.Trigger(rbCommand, cancellationToken);
+                    await this._commandBus.Trigger(successEvent, cancellationToken);
 
                     // 兼容未完全修改的WCS
                     if (command.Manual && !this._notifications.Any())

@@ -52,10 +52,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
                     await taskRepository.DeleteTask(command.Id);
                         
                     // 触发事件
-                    var rsCommand = this.mapper.Map<CancelSuccessEvent>(task);
-                    rsCommand.Id = command.Id;
-                    rsCommand.Timestamp = DateTime.Now;
-                    await this.commandBus.Trigger(rsCommand, cancellationToken);
+                    var successEvent = this.mapper.Map<CancelSuccessEvent>(task);
+                    successEvent.Id = command.Id;
+                    successEvent.Timestamp = DateTime.Now;
+                    await this.commandBus.Trigger(successEvent, cancellationToken);
 
                     // 记录日志
                     await this.stockProxy.Record("Cancel", task.Barcode, task.Original, task.Destination, command.Operator,

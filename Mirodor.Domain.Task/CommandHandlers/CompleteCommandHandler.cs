@@ -215,11 +215,11 @@ namespace Mirodor.Domain.Task.CommandHandlers
                     else
                     {
                         // 触发事件
-                        var rsCommand = this._mapper.Map<CompleteSuccessEvent>(task);
-                        rsCommand.Id = command.Id;
-                        rsCommand.Timestamp = DateTime.Now;
-                        rsCommand.Tag = task.RequestNo; 
-                        await this._commandBus.Trigger(rsCommand, cancellationToken);
+                        var successEvent = this._mapper.Map<CompleteSuccessEvent>(task);
+                        successEvent.Id = command.Id;
+                        successEvent.Timestamp = DateTime.Now;
+                        successEvent.Tag = task.RequestNo; 
+                        await this._commandBus.Trigger(successEvent, cancellationToken);
 
                         //判定是否须立即执行完成、删除WCS任务
                         if (!bDeleteWcs)
