@@ -55,10 +55,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
             if (destination is null) { await _commandBus.Notify(nameof(BypassCommand.Destination), "目标位置不正确", (object)command.Destination, default, cancellationToken); return; }
 
             command.Timestamp ??= DateTime.Now;
-            var evt = _mapper.Map<BypassExecutingEvent>(command);
-            evt.Original = original;
-            evt.Destination = destination;
-            await _commandBus.Trigger(evt, cancellationToken);
+            var executingEvent = _mapper.Map<BypassExecutingEvent>(command);
+            executingEvent.Original = original;
+            executingEvent.Destination = destination;
+            await _commandBus.Trigger(executingEvent, cancellationToken);
             if (_notifications.Any()) return;
 
             var task = _mapper.Map<Models.Task>(command);
@@ -67,10 +67,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
             task.Destination = destination.Id;
             this.Output(nameof(BypassCommand.Id), await _taskRepository.CreateTask(task));
 
-            var evt1 = _mapper.Map<BypassSuccessEvent>(command);
-            evt1.Original = original;
-            evt1.Destination = destination;
-            await _commandBus.Trigger(evt1, cancellationToken);
+            var successEvent = _mapper.Map<BypassSuccessEvent>(command);
+            successEvent.Original = original;
+            successEvent.Destination = destination;
+            await _commandBus.Trigger(successEvent, cancellationToken);
 
             if (command.Manual && !_notifications.Any()) await _commandBus.Execute(new CompleteCommand { Id = command.Id }, cancellationToken);
         }

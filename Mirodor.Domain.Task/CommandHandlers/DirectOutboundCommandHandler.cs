@@ -63,10 +63,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
             if (destination is null || !destination.AllowOut || destination.Pallet?.Contains(pallet) == false || destination.Spec?.Adaptive(await _stockProxy.GetSpec(command.Barcode) ?? original.Spec) == false) { await _commandBus.Notify(nameof(DirectOutboundCommand.Destination), "目标位置不正确", (object)command.Destination, default, cancellationToken); return; }
 
             command.Timestamp ??= DateTime.Now;
-            var evt = _mapper.Map<DirectOutboundExecutingEvent>(command);
-            evt.Original = original;
-            evt.Destination = destination;
-            await _commandBus.Trigger(evt, cancellationToken);
+            var executingEvent = _mapper.Map<DirectOutboundExecutingEvent>(command);
+            executingEvent.Original = original;
+            executingEvent.Destination = destination;
+            await _commandBus.Trigger(executingEvent, cancellationToken);
             if (_notifications.Any()) return;
 
             await _warehouseRepository.LockCell(original.Id);
@@ -84,10 +84,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
             task.Destination = destination.Id;
             this.Output(nameof(DirectOutboundCommand.Id), await _taskRepository.CreateTask(task));
 
-            var evt1 = _mapper.Map<DirectOutboundSuccessEvent>(command);
-            evt1.Original = original;
-            evt1.Destination = destination;
-            await _commandBus.Trigger(evt1, cancellationToken);
+            var successEvent = _mapper.Map<DirectOutboundSuccessEvent>(command);
+            successEvent.Original = original;
+            successEvent.Destination = destination;
+            await _commandBus.Trigger(successEvent, cancellationToken);
 
             if (command.Manual && !_notifications.Any()) await _commandBus.Execute(new CompleteCommand { Id = command.Id }, cancellationToken);
         }

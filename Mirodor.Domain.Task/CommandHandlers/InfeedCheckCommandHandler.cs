@@ -98,10 +98,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
             task.Destination = destination.Id;
             this.Output(nameof(InfeedCheckCommand.Id), await _taskRepository.CreateTask(task));
 
-            var evt = _mapper.Map<InfeedCheckSuccessEvent>(command);
-            evt.Original = original;
-            evt.Destination = destination;
-            await _commandBus.Trigger(evt, cancellationToken);
+            var successEvent = _mapper.Map<InfeedCheckSuccessEvent>(command);
+            successEvent.Original = original;
+            successEvent.Destination = destination;
+            await _commandBus.Trigger(successEvent, cancellationToken);
 
             if (command.Manual && !_notifications.Any()) await _commandBus.Execute(new CompleteCommand { Id = command.Id }, cancellationToken);
         }

@@ -79,10 +79,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
             if (destination?.Warehouse != command.Warehouse || destination.State != CellState.Enabled || !destination.IsEmpty || destination.Pallet?.Contains(pallet) == false || destination.Spec?.Adaptive(command.Spec) == false) { await _commandBus.Notify(nameof(InfeedCommand.Destination), "目标位置不正确", command.Destination, default, cancellationToken); return; }
 
             command.Timestamp ??= DateTime.Now;
-            var evt = _mapper.Map<InfeedExecutingEvent>(command);
-            evt.Original = original;
-            evt.Destination = destination;
-            await _commandBus.Trigger(evt, cancellationToken);
+            var executingEvent = _mapper.Map<InfeedExecutingEvent>(command);
+            executingEvent.Original = original;
+            executingEvent.Destination = destination;
+            await _commandBus.Trigger(executingEvent, cancellationToken);
             if (_notifications.Any()) return;
 
             await _warehouseRepository.LockCell(destination.Id);
@@ -100,10 +100,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
             task.Destination = destination.Id;
             this.Output(nameof(InfeedCommand.Id), await _taskRepository.CreateTask(task));
 
-            var evt1 = _mapper.Map<InfeedSuccessEvent>(command);
-            evt1.Original = original;
-            evt1.Destination = destination;
-            await _commandBus.Trigger(evt1, cancellationToken);
+            var successEvent = _mapper.Map<InfeedSuccessEvent>(command);
+            successEvent.Original = original;
+            successEvent.Destination = destination;
+            await _commandBus.Trigger(successEvent, cancellationToken);
 
             if (command.Manual && !_notifications.Any()) await _commandBus.Execute(new CompleteCommand { Id = command.Id }, cancellationToken);
         }
