@@ -144,7 +144,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                                 var avert = new AvertCommand
                                 {
                                     Cell = original,
-                                    Behavior = "Leaving",
+                                    Behavior = AvertCommand.Leaving,
                                     Priority = command.Priority,
                                     Previous = command.Previous,
                                     Timestamp = command.Timestamp

@@ -66,12 +66,12 @@ namespace Mirodor.Domain.Task.CommandHandlers
 
 
                     string requestNo = string.Empty;
-                    bool bDeleteWcs = task.Tag != "@Avert";
+                    bool bDeleteWcs = task.Tag != AvertCommand.Feature;
 
                     //2022/5/12 complete增加了ManualFlg，如是1就增加到tag，再传到
                     if (command.ManualFlg == 1)
                     {
-                        if (!string.IsNullOrEmpty(task.Tag) && task.Tag != "@Avert")
+                        if (!string.IsNullOrEmpty(task.Tag) && task.Tag != AvertCommand.Feature)
                         {
                             try
                             {

@@ -193,7 +193,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                         AvertCommand avert = new AvertCommand()
                         {
                             Cell = original,
-                            Behavior = "Leaving",
+                            Behavior = AvertCommand.Leaving,
                             Priority = command.Priority,
                             Previous = command.Previous,
                             Timestamp = command.Timestamp

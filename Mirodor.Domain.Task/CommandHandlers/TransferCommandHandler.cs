@@ -69,13 +69,13 @@ namespace Mirodor.Domain.Task.CommandHandlers
 
             if (!command.Manual)
             {
-                var avert = new AvertCommand() { Cell = original, Behavior = "Leaving", Priority = command.Priority, Previous = command.Previous, Timestamp = command.Timestamp };
+                var avert = new AvertCommand() { Cell = original, Behavior = AvertCommand.Leaving, Priority = command.Priority, Previous = command.Previous, Timestamp = command.Timestamp };
                 await _commandBus.Execute(avert, cancellationToken);
                 if (_notifications.Any()) return;
                 if (avert.Id.HasValue) command.Previous = avert.Id;
                 else
                 {
-                    avert = new AvertCommand() { Cell = destination, Behavior = "Entering", Priority = command.Priority, Previous = command.Previous, Timestamp = command.Timestamp };
+                    avert = new AvertCommand() { Cell = destination, Behavior = AvertCommand.Entering, Priority = command.Priority, Previous = command.Previous, Timestamp = command.Timestamp };
                     await _commandBus.Execute(avert, cancellationToken);
                     if (_notifications.Any()) return;
                     if (avert.Id.HasValue) command.Previous = avert.Id;
