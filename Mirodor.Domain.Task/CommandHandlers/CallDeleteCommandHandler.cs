@@ -38,7 +38,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 // 有出库的任务不能取消
                 if (await taskRepository.HasOutput(command.Id))
                 {
-                    await this.wcsProxy.SetOutputStatus(command.Id, 901);
+                    await this.wcsProxy.SetOutputStatus(command.Id, (int)TaskState.CallDelete);
                     await taskRepository.UpdateStatus(command.Id, TaskState.CallDelete);
                 }
                 else
