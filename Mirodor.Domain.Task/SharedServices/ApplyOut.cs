@@ -38,12 +38,12 @@ public sealed class ApplyOut
 
         // warehouseCode must be numeric text. Convert.ToInt32 throws on other text and gives 0 for
         // null.
-        var strion = await _warehouseRepository.GetStationByDevice(deviceCode,Convert.ToInt32( warehouseCode));
+        var station = await _warehouseRepository.GetStationByDevice(deviceCode,Convert.ToInt32( warehouseCode));
         var lsGoods = new List<int>();
 
         // The station's first pallet code is looked up as an exact material code (bLike false).
         // First() throws when the station lists no pallet.
-        var goodInfo = JsonConvert.DeserializeObject<Material>(await _materialProxy.GetMaterial(null, strion.Pallet.First(), false));
+        var goodInfo = JsonConvert.DeserializeObject<Material>(await _materialProxy.GetMaterial(null, station.Pallet.First(), false));
         // Without a material no outbound command is sent, only a notice.
         if (goodInfo == null)
         {
@@ -56,7 +56,7 @@ public sealed class ApplyOut
         // "device:A01".
         await _commandBus.Execute(new ApplyOutCommand
         {
-            Warehouse = strion.Warehouse,
+            Warehouse = station.Warehouse,
             Operator =-1,
             Tag = tag,
             Destination = "device:"+ deviceCode,
