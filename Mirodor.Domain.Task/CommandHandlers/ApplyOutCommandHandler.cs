@@ -44,7 +44,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                     string name when name.StartsWith("name:") => await _warehouseRepository.GetStationByName(name[5..], command.Warehouse),
                     string name when name.StartsWith("device:") => await _warehouseRepository.GetStationByDevice(name[7..], command.Warehouse),
                     string name when int.TryParse(name, out var area) => await _warehouseRepository.GetCacheByArea(area),
-                    Station name => name,
+                    Station station => station,
                     _ => default
                 };
                 if (destinationCache == null)

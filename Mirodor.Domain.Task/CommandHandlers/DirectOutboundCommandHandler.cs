@@ -56,7 +56,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 Int32 id => await _warehouseRepository.GetStationById(id),
                 Int64 id => await _warehouseRepository.GetStationById((int)id),
                 String name when name.StartsWith("name:") => await _warehouseRepository.GetStationByName(name[5..], command.Warehouse),
-                String tag when tag.StartsWith("device:") => await _warehouseRepository.GetStationByDevice(tag[7..], command.Warehouse),
+                String device when device.StartsWith("device:") => await _warehouseRepository.GetStationByDevice(device[7..], command.Warehouse),
                 Station station => station,
                 _ => default
             };

@@ -54,7 +54,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 Int32 id => await _warehouseRepository.GetStationById(id),
                 Int64 id => await _warehouseRepository.GetStationById((int)id),
                 String name when name.StartsWith("name:") => await _warehouseRepository.GetStationByName(name[5..], command.Warehouse),
-                String tag when tag.StartsWith("device:") => await _warehouseRepository.GetStationByDevice(tag[7..], command.Warehouse),
+                String device when device.StartsWith("device:") => await _warehouseRepository.GetStationByDevice(device[7..], command.Warehouse),
                 Station station => station,
                 _ => default
             };
@@ -76,7 +76,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                 Int32 id => await _warehouseRepository.GetCellById(id),
                 Int64 id => await _warehouseRepository.GetCellById((int)id),
                 String name when name.StartsWith("name:") => await _warehouseRepository.GetCellByName(name[5..], command.Warehouse),
-                String tag when tag.StartsWith("device:") => await _warehouseRepository.GetCellByDevice(tag[7..], command.Warehouse),
+                String device when device.StartsWith("device:") => await _warehouseRepository.GetCellByDevice(device[7..], command.Warehouse),
                 Cell vessel => vessel,
                 _ => default
             };
