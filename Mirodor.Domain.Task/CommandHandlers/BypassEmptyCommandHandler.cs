@@ -53,7 +53,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                     await _commandBus.Notify(nameof(command.Barcode), "托盘正在执行任务", command.Barcode, cancellationToken: cancellationToken);
                 else
                 {
-                    var barcode = await _barcodeInterpreter.Interpret(command.Barcode);
+                    var pallet = await _barcodeInterpreter.Interpret(command.Barcode);
                     if (await _stockProxy.GetCell(command.Barcode) is { } cell && await _warehouseRepository.IsCell(cell) == true)
                         await _commandBus.Notify(nameof(command.Barcode), "不允许操作立库中的库存", command.Barcode, cancellationToken: cancellationToken);
                     else
@@ -68,7 +68,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                             _ => null
                         };
 
-                        if (start is null || !start.AllowIn || start.Pallet?.Contains(barcode) == false || start.Spec?.Adaptive(command.Spec) == false)
+                        if (start is null || !start.AllowIn || start.Pallet?.Contains(pallet) == false || start.Spec?.Adaptive(command.Spec) == false)
                             await _commandBus.Notify(nameof(command.Original), "操作位置不正确", command.Original, cancellationToken: cancellationToken);
                         else if ((start.Device.StartsWith("1") || start.Device.StartsWith("2")) && (start.Device != "12226" && start.Device != "22226") && (await _warehouseRepository.GetWarehouse(start.Warehouse) is { } warehouse && warehouse.Code != command.Barcode[..3]))
                             await _commandBus.Notify(nameof(command.Barcode), $"托盘({command.Barcode})不能进入({warehouse.Name})库房", command.Barcode, cancellationToken: cancellationToken);
@@ -76,9 +76,9 @@ namespace Mirodor.Domain.Task.CommandHandlers
                         {
                             if ((await _stockProxy.GetCell(command.Barcode)) is null)
                             {
-                                var assetTypeId = start?.Id;
-                                var number = await _materialProxy.GetMaterial(null, barcode, true);
-                                if (JsonConvert.DeserializeObject<Material>(number) is not { } material)
+                                var startId = start?.Id;
+                                var materialJson = await _materialProxy.GetMaterial(null, pallet, true);
+                                if (JsonConvert.DeserializeObject<Material>(materialJson) is not { } material)
                                 {
                                     await _commandBus.Notify(nameof(command.Original), "空托盘条码解析类型失败", command.Original, cancellationToken: cancellationToken);
                                     return;
@@ -98,7 +98,7 @@ namespace Mirodor.Domain.Task.CommandHandlers
                                 command.Tag = JsonConvert.SerializeObject(new { unloadType = "1", carrierTypeId = carrierTypeId, postUser = "系统", isSurePallet = "" });
 
                                 command.Operator = -1;
-                                await _stockProxy.PalletIn(command.Barcode, assetTypeId.Value, materialId, command.Operator, command.Tag);
+                                await _stockProxy.PalletIn(command.Barcode, startId.Value, materialId, command.Operator, command.Tag);
                             }
                             else if (!await _taskRepository.IsPallet((int)(await _stockProxy.GetStorageMaterial(command.Barcode))))
                             {
@@ -114,11 +114,11 @@ namespace Mirodor.Domain.Task.CommandHandlers
                             {
                                 command.Tag = tag;
 
-                                JObject job = JObject.Parse(tag);
+                                JObject tagObj = JObject.Parse(tag);
 
-                                if (job.SelectToken("BypassArea") != null)
+                                if (tagObj.SelectToken("BypassArea") != null)
                                 {
-                                    carrierTypeID = ToInt32(job["BypassArea"]);
+                                    carrierTypeID = ToInt32(tagObj["BypassArea"]);
                                 }
                             }
 
@@ -157,10 +157,10 @@ namespace Mirodor.Domain.Task.CommandHandlers
                                     var task = _mapper.Map<Models.Task>(command);
                                     task.Type = TaskType.Bypass;
                                     Output(nameof(Models.Task.Id), await _taskRepository.CreateTask(task));
-                                    var @successEvent = _mapper.Map<BypassEmptySuccessEvent>(command);
-                                    @successEvent.Original = start;
-                                    @successEvent.Destination = to;
-                                    await _commandBus.Trigger(@successEvent, cancellationToken);
+                                    var successEvent = _mapper.Map<BypassEmptySuccessEvent>(command);
+                                    successEvent.Original = start;
+                                    successEvent.Destination = to;
+                                    await _commandBus.Trigger(successEvent, cancellationToken);
                                     if (command.Manual && !_notifications.Any())
                                         await _commandBus.Execute(new CompleteCommand { Id = command.Id }, cancellationToken);
                                 }
