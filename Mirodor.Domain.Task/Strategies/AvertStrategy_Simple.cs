@@ -31,11 +31,11 @@ public sealed class AvertStrategy_Simple : AvertStrategy
         // int?.
         var spec = await _stockProxy.GetSpec(barcode) ?? cell.Spec;
         var pallet = await _barcodeInterpreter.Interpret(barcode);
-        var matType = await _stockProxy.GetStorageMaterial(barcode);
+        var material = await _stockProxy.GetStorageMaterial(barcode);
         // The deepest free cell comes first, then the lowest row, then the lowest column. For
         // example, Deep 2 wins over Deep 1 whatever the row. The result is null when nothing is
         // free.
-        var destination = (await _warehouseRepository.GetFreeCell(cell.Laneway, spec, pallet, matType)).OrderByDescending(c => c.Deep).ThenBy(r => r.Row).ThenBy(r => r.Column).FirstOrDefault();
+        var destination = (await _warehouseRepository.GetFreeCell(cell.Laneway, spec, pallet, material)).OrderByDescending(c => c.Deep).ThenBy(r => r.Row).ThenBy(r => r.Column).FirstOrDefault();
 
         // Warehouse is 0 when no destination was found.
         return new Commands.TransferCommand
