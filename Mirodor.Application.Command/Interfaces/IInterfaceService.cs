@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
-using StockCommands = Mirodor.Domain.Stock.Commands;
-using TaskCommands = Mirodor.Domain.Task.Commands;
-using WcsCommands = Mirodor.Domain.Wcs.Commands;
+
 namespace Mirodor.Application.Command.Interfaces
 {
     /// <summary>
