@@ -1,8 +1,8 @@
-using Infrastructure = Mirodor.Infrastructure.Configuration;
-
 namespace Mirodor.Application.Command.ViewModels
 {
-    public sealed class Material : Mirodor.Infrastructure.Configuration.MaterialProperty
+    using Infrastructure = Mirodor.Infrastructure.Configuration;
+
+    public sealed class Material : Infrastructure.MaterialProperty
     {
         public int Id { get; set; }
 
