@@ -297,7 +297,7 @@ namespace Mirodor.Application.Command.Implements
             }
             command.Source = source; 
             command.Postuser = stock.Lines.First().Postuser;
-            command.Operator = (int)stock.Operator;
+            command.Operator = stock.Operator;
             command.Remark = stock.Lines.First().Remark;
             command.Qc = stock.Lines.First().QualityState;
             command.Tag = stock.Tag;
