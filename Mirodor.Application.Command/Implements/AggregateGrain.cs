@@ -1,12 +1,5 @@
 using Mirodor.Application.Command.Interfaces;
 using Mirodor.Application.Command.ViewModels;
-using Mirodor.Domain;
-using Mirodor.Domain.Basic.Commands;
-using Mirodor.Domain.Identity.Commands;
-using Mirodor.Domain.Identity.Models;
-using Mirodor.Domain.Material.Commands;
-using Mirodor.Domain.Message.Commands;
-using Mirodor.Domain.Order.Commands;
 using Mirodor.Domain.Stock.Commands;
 using Mirodor.Domain.Task.Commands;
 using Mirodor.Domain.Wcs.Commands;
