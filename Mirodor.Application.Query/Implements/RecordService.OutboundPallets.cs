@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 namespace Mirodor.Application.Query.Implements {
     public sealed partial class RecordService : IRecordService {
         private async Task<object> OutboundStatistics(DateTime requestTimeFrom, DateTime requestTimeTo, List<string> xDates, string statisticsType, bool isGroup) {
-            var schema = _database.From<V_RECORD>().Lock(Lock.Nolock)
+            var schema = _database.From<V_RECORD>().Lock(Lock.NoLock)
                 .Where(r => r.BEGIN_TIME >= requestTimeFrom && r.BEGIN_TIME <= requestTimeTo)
                 .Where(r => r.RECORD_TYPE == "ApplyOut" || r.RECORD_TYPE == "PalletOut");
 

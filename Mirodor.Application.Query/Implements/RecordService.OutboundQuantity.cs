@@ -12,7 +12,7 @@ namespace Mirodor.Application.Query.Implements
     {
         public async Task<IEnumerable<RecordStatisticsData>> RecordStatistics(DateTime requestTimeFrom, DateTime requestTimeTo, string statisticsType, bool bAC,List<string> xDates)
         {
-            var q = this._database.From<V_RECORD_LIST>().Lock(Infrastructure.Database.Lock.READ_UNCOMMITTED)
+            var q = this._database.From<V_RECORD_LIST>().Lock(Lock.ReadUncommitted)
                 .Where((r) => r.BEGIN_TIME >= requestTimeFrom && r.BEGIN_TIME <= requestTimeTo)
                 .Where((r) => r.RECORD_TYPE == "ApplyOut" || r.RECORD_TYPE == "PalletOut")
                 .Where((r) => r.GOODS_ID != 5 && r.GOODS_ID != 9);

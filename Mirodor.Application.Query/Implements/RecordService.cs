@@ -37,7 +37,7 @@ namespace Mirodor.Application.Query.Implements
 
             };
 
-            return _mapper.Map<IEnumerable<InterfaceRecord>>(await GetInterfaceRecordSchema(direction, method, requestNo, barcode, result, beginTimeFrom, beginTimeTo, endTimeFrom, endTimeTo).Sort<T_INTERFACE_RECORD, InterfaceRecord>(sort, _mapper).OrderBy(r => r.START_TIME, Order.DESC).OrderBy(r => r.ID, Order.DESC).Page(offset, limit).Select());
+            return _mapper.Map<IEnumerable<InterfaceRecord>>(await GetInterfaceRecordSchema(direction, method, requestNo, barcode, result, beginTimeFrom, beginTimeTo, endTimeFrom, endTimeTo).Sort<T_INTERFACE_RECORD, InterfaceRecord>(sort, _mapper).OrderBy(r => r.START_TIME, Order.Desc).OrderBy(r => r.ID, Order.Desc).Page(offset, limit).Select());
         }
         private ISchema<T_INTERFACE_RECORD> GetInterfaceRecordSchema(string direction, string method, string requestNo, string barcode, string result, DateTime? beginTimeFrom, DateTime? beginTimeTo, DateTime? endTimeFrom, DateTime? endTimeTo)
         {
@@ -77,7 +77,7 @@ namespace Mirodor.Application.Query.Implements
 
             };
 
-            return _mapper.Map<IEnumerable<ApiRecord>>(await GetApiRecordSchema(userName, method, controlerName, requestTimeFrom, requestTimeTo).Sort<V_API_RECORD, ApiRecord>(sort, _mapper).OrderBy(r => r.ID, Order.DESC).Page(offset, limit).Select());
+            return _mapper.Map<IEnumerable<ApiRecord>>(await GetApiRecordSchema(userName, method, controlerName, requestTimeFrom, requestTimeTo).Sort<V_API_RECORD, ApiRecord>(sort, _mapper).OrderBy(r => r.ID, Order.Desc).Page(offset, limit).Select());
         }
         /// <summary>
         /// API查询
@@ -609,7 +609,7 @@ namespace Mirodor.Application.Query.Implements
 
             };
 
-            return _mapper.Map<IEnumerable<ErrFeedback>>(await GetErrFeedbackSchema(method, requestNo, barcode, result, beginTimeFrom, beginTimeTo, endTimeFrom, endTimeTo).Sort<T_ERROR_FEEDBACK, ErrFeedback>(sort, _mapper).OrderBy(r => r.START_TIME, Order.ASC).OrderBy(r => r.ID, Order.ASC).Page(offset, limit).Select());
+            return _mapper.Map<IEnumerable<ErrFeedback>>(await GetErrFeedbackSchema(method, requestNo, barcode, result, beginTimeFrom, beginTimeTo, endTimeFrom, endTimeTo).Sort<T_ERROR_FEEDBACK, ErrFeedback>(sort, _mapper).OrderBy(r => r.START_TIME, Order.Asc).OrderBy(r => r.ID, Order.Asc).Page(offset, limit).Select());
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace Mirodor.Application.Query.Implements
             .Where((m, n) => m.ITEM_CODE == "goodsAgeStatus")
             .GroupBy((m, n) => m.ITEM_LIST_NAME)
             .GroupBy((m, n) => m.ITEM_LIST_CODE)
-            .OrderBy((m, n) => m.ITEM_LIST_CODE, Order.Descending)
+            .OrderBy((m, n) => m.ITEM_LIST_CODE, Order.Desc)
             .Select((m, n) => new { name = m.ITEM_LIST_NAME, value = Function.Count(n.STORAGE_ID) });
 
             var goodsTypeSchema = _database.From<V_STORAGE_LIST>().Lock(Lock.NoLock);

@@ -44,7 +44,7 @@ namespace Mirodor.Application.Query.Implements
                     var inLinePcbaSub = await _database.From<T_TV_BASE>().Where(o => o.PROD_LINE == i && o.MIN_NO == j && o.PCBA_RFID != null).Select();
                     foreach (var pcba in inLinePcbaSub)
                     {
-                        var schema = _database.From<T_PATH_STATUS>().Where(r => r.TV_ID == pcba.TV_ID).Where(r => r.OPERATE_CODE == "1650021").OrderBy(r => r.OPERATE_TIME, Order.DESC);
+                        var schema = _database.From<T_PATH_STATUS>().Where(r => r.TV_ID == pcba.TV_ID).Where(r => r.OPERATE_CODE == "1650021").OrderBy(r => r.OPERATE_TIME, Order.Desc);
                         T_PATH_STATUS? readQuery = await schema.SingleAsync();
                         if (readQuery == null)
                         {
@@ -172,13 +172,13 @@ isnull(CreateUsrId,'-') as CreateUsrId FROM  T_SCRIPT_GOAL where IS_DOWNLOAD is 
                 .Where(r => r.AREA_ID != 300000)
                 .Where(r => r.GOODS_ID != 5 && r.GOODS_ID != 9)
                 .GroupBy(r => r.GOODS_NAME)
-                .OrderBy(r => r.GOODS_NAME, Order.ASC);
+                .OrderBy(r => r.GOODS_NAME, Order.Asc);
 
             if (bQC)
             {
                 //如果是进入待检
                 stockSchema = stockSchema.GroupBy(r => r.GOODS_STATUS);
-                stockSchema = stockSchema.OrderBy(r => r.GOODS_STATUS, Order.ASC);
+                stockSchema = stockSchema.OrderBy(r => r.GOODS_STATUS, Order.Asc);
             }
 
             IEnumerable<dynamic> stockData;
