@@ -70,7 +70,7 @@ namespace Mirodor.Application.Query.Implements
         /// </summary>
         public async Task<int> GetMaterialCount(string? code, string? name, string? group, int[]? category)
         {
-            dynamic result = await GetMaterialSchema(code, name, group, category).Single(g => new { Count = Mirodor.Infrastructure.Database.Function.Count(g.GOODS_ID) });
+            var result = await GetMaterialSchema(code, name, group, category).Single(g => new { Count = Mirodor.Infrastructure.Database.Function.Count(g.GOODS_ID) });
 
             return result.Count;
         }
@@ -104,7 +104,7 @@ namespace Mirodor.Application.Query.Implements
         /// </summary>
         public async Task<int> GetSafetyCount(string? code, string? name, int? warehouse)
         {
-            dynamic result = await GetSafetySchema(code, name, warehouse).Single(s => new { Count = Mirodor.Infrastructure.Database.Function.Count(s.SAFETY_ID) });
+            var result = await GetSafetySchema(code, name, warehouse).Single(s => new { Count = Mirodor.Infrastructure.Database.Function.Count(s.SAFETY_ID) });
 
             return result.Count;
         }

@@ -188,7 +188,7 @@ isnull(CreateUsrId,'-') as CreateUsrId FROM  T_SCRIPT_GOAL where IS_DOWNLOAD is 
                 stockData = (await stockSchema.Select(r => new { r.GOODS_NAME, r.GOODS_STATUS, value = Function.Sum(r.QTY) })).Select(r =>
                     new
                     {
-                        name = ((string)r.GOODS_NAME).Contains("托盘") ? $"{r.GOODS_NAME}数量" : $"{r.GOODS_STATUS}{r.GOODS_NAME}EA",
+                        name = r.GOODS_NAME.Contains("托盘") ? $"{r.GOODS_NAME}数量" : $"{r.GOODS_STATUS}{r.GOODS_NAME}EA",
                         value = r.value
                     });
 
@@ -199,7 +199,7 @@ isnull(CreateUsrId,'-') as CreateUsrId FROM  T_SCRIPT_GOAL where IS_DOWNLOAD is 
                 stockData = (await stockSchema.Select(r => new { r.GOODS_NAME, value = Function.Sum(r.QTY) })).Select(r =>
                     new
                     {
-                        name = ((string)r.GOODS_NAME).Contains("托盘") ? $"{r.GOODS_NAME}数量" : $"{r.GOODS_NAME}EA",
+                        name = r.GOODS_NAME.Contains("托盘") ? $"{r.GOODS_NAME}数量" : $"{r.GOODS_NAME}EA",
                         value = r.value
                     });
             }
