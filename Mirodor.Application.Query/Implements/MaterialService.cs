@@ -48,9 +48,8 @@ namespace Mirodor.Application.Query.Implements
         public async Task<IEnumerable<Category>> GetCategorys()
         {
             var classes = await _database.From<T_GOODS_CLASS>().Select();
-            var categorys = _mapper.Map<IEnumerable<Category>>(classes);
 
-            return categorys;
+            return _mapper.Map<IEnumerable<Category>>(classes);
         }
 
         /// <summary>

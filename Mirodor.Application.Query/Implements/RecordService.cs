@@ -32,11 +32,6 @@ namespace Mirodor.Application.Query.Implements
         }
         public async Task<IEnumerable<InterfaceRecord>> GetInterfaceRecordList(string direction, string method, string requestNo, string barcode, string result, DateTime? beginTimeFrom, DateTime? beginTimeTo, DateTime? endTimeFrom, DateTime? endTimeTo, string sort, int? offset, int? limit)
         {
-            var properties = new Dictionary<string, string>
-            {
-
-            };
-
             return _mapper.Map<IEnumerable<InterfaceRecord>>(await GetInterfaceRecordSchema(direction, method, requestNo, barcode, result, beginTimeFrom, beginTimeTo, endTimeFrom, endTimeTo).Sort<T_INTERFACE_RECORD, InterfaceRecord>(sort, _mapper).OrderBy(r => r.START_TIME, Order.Desc).OrderBy(r => r.ID, Order.Desc).Page(offset, limit).Select());
         }
         private ISchema<T_INTERFACE_RECORD> GetInterfaceRecordSchema(string direction, string method, string requestNo, string barcode, string result, DateTime? beginTimeFrom, DateTime? beginTimeTo, DateTime? endTimeFrom, DateTime? endTimeTo)
@@ -72,11 +67,6 @@ namespace Mirodor.Application.Query.Implements
         /// </summary>
         public async Task<IEnumerable<ApiRecord>> GetApiRecordList(string userName, string method, string controlerName, DateTime? requestTimeFrom, DateTime? requestTimeTo, string sort, int? offset, int? limit)
         {
-            var properties = new Dictionary<string, string>
-            {
-
-            };
-
             return _mapper.Map<IEnumerable<ApiRecord>>(await GetApiRecordSchema(userName, method, controlerName, requestTimeFrom, requestTimeTo).Sort<V_API_RECORD, ApiRecord>(sort, _mapper).OrderBy(r => r.ID, Order.Desc).Page(offset, limit).Select());
         }
         /// <summary>
@@ -102,8 +92,6 @@ namespace Mirodor.Application.Query.Implements
             var xDates = new List<string>();
             List<RecordStatisticsData> inDataList = new List<RecordStatisticsData>();
             List<RecordStatisticsData> outDataList = new List<RecordStatisticsData>();
-            TimeSpan pickTimeFrom = new TimeSpan(startTimeFrom.Hour, startTimeFrom.Minute, startTimeFrom.Second);
-            TimeSpan pickTimeTo = new TimeSpan(endTimeTo.Hour, endTimeTo.Minute, (endTimeTo.Hour == 23 && endTimeTo.Minute == 59) ? 59 : 0); 
             DateTime requestTimeFrom = startTimeFrom;
             DateTime requestTimeTo = endTimeTo;
             #region 获取xDates
@@ -603,12 +591,6 @@ namespace Mirodor.Application.Query.Implements
         /// </summary>
         public async Task<IEnumerable<ErrFeedback>> GetErrfeedbackList(string method, string requestNo, string barcode, string[] result, DateTime? beginTimeFrom, DateTime? beginTimeTo, DateTime? endTimeFrom, DateTime? endTimeTo, string sort, int? offset, int? limit)
         {
-            var properties = new Dictionary<string, string>
-            {
-
-
-            };
-
             return _mapper.Map<IEnumerable<ErrFeedback>>(await GetErrFeedbackSchema(method, requestNo, barcode, result, beginTimeFrom, beginTimeTo, endTimeFrom, endTimeTo).Sort<T_ERROR_FEEDBACK, ErrFeedback>(sort, _mapper).OrderBy(r => r.START_TIME, Order.Asc).OrderBy(r => r.ID, Order.Asc).Page(offset, limit).Select());
         }
 

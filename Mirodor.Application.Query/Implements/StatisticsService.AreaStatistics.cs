@@ -249,7 +249,7 @@ namespace Mirodor.Application.Query.Implements
 
             var colorList = blockList.Select(r => new { text = $"{r.STOCK_BARCODE}-{r.START_CELL_NAME}-{r.MANAGE_REMARK}" });
 
-            object data = new
+            return new
             {
                 goodsAgeStatusList = goodsAgeStatusList,
                 goodsTypeList = goodsTypeList,
@@ -265,7 +265,6 @@ namespace Mirodor.Application.Query.Implements
                 alarm = new { type = "报警", count = colorList.Count() },
                 colorList=colorList
             };
-            return (data);
         }
     }
 }

@@ -73,8 +73,7 @@ namespace Mirodor.Application.Query.Implements
 			).Page(
 				offset, limit
 			).Select();
-			var stock = _mapper.Map<IEnumerable<Stock>>(records);
-			return stock;
+			return _mapper.Map<IEnumerable<Stock>>(records);
 		}
 
 		private ISchema<V_STORAGE_LIST> GetStockSchema
@@ -163,7 +162,6 @@ namespace Mirodor.Application.Query.Implements
 		}
 		public async Task<IEnumerable<Record>> GetRecordList(int[] area, int[] category, string code, string name, string batch, string[] transaction, string barcode, string cell, string original, string destination, DateTime? beginFrom, DateTime? beginTo, DateTime? endFrom, DateTime? endTo, string sort, int? offset, int? limit, string bill, string slTarget, string orderInfo)
 		{
-			var properties = new Dictionary<string, string>();
 			var record = await GetRecordSchema(area, category, code, name, batch, transaction, barcode, cell, original, destination, beginFrom, beginTo, endFrom, endTo, bill, slTarget, orderInfo).Sort<V_RECORD_LIST, Record>(
 				sort, _mapper
 			).OrderBy(
@@ -177,7 +175,6 @@ namespace Mirodor.Application.Query.Implements
 
 		public async Task<decimal> GetRecordListQtySum(int[] area, int[] category, string code, string name, string batch, string[] transaction, string barcode, string cell, string original, string destination, DateTime? beginFrom, DateTime? beginTo, DateTime? endFrom, DateTime? endTo, string sort, int? offset, int? limit, string bill, string slTarget, string orderInfo)
 		{
-			var properties = new Dictionary<string, string>();
 			var temp = await GetRecordSchema(area, category, code, name, batch, transaction, barcode, cell, original, destination, beginFrom, beginTo, endFrom, endTo, bill, slTarget, orderInfo).Sort<V_RECORD_LIST, Record>(
 				sort, _mapper
 			).OrderBy(
