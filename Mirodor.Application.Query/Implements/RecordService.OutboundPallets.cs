@@ -33,12 +33,12 @@ namespace Mirodor.Application.Query.Implements {
                 schema = schema.GroupBy(r => r.GOODS_NAME);
             }
 
-            IEnumerable<dynamic> temp = null;
+            IEnumerable<dynamic> outboundCounts = null;
 
             if (!isGroup) {
                 switch (statisticsType) {
                     case "day":
-                        temp = (await schema.Select(r => new { name = r.BEGIN_DATE, value = Function.Count(r.BEGIN_DATE) })).Select(r => {
+                        outboundCounts = (await schema.Select(r => new { name = r.BEGIN_DATE, value = Function.Count(r.BEGIN_DATE) })).Select(r => {
                             return new {
                                 name = r.name,
                                 type = "出库托盘数",
@@ -48,7 +48,7 @@ namespace Mirodor.Application.Query.Implements {
                         break;
 
                     case "week":
-                        temp = (await schema.Select(r => new { name = r.BEGIN_WEEK, value = Function.Count(r.BEGIN_WEEK) })).Select(r => {
+                        outboundCounts = (await schema.Select(r => new { name = r.BEGIN_WEEK, value = Function.Count(r.BEGIN_WEEK) })).Select(r => {
                             return new {
                                 name = r.name,
                                 type = "出库托盘数",
@@ -58,7 +58,7 @@ namespace Mirodor.Application.Query.Implements {
                         break;
 
                     case "month":
-                        temp = (await schema.Select(r => new { name = r.BEGIN_MONTH, value = Function.Count(r.BEGIN_MONTH) })).Select(r => {
+                        outboundCounts = (await schema.Select(r => new { name = r.BEGIN_MONTH, value = Function.Count(r.BEGIN_MONTH) })).Select(r => {
                             return new {
                                 name = r.name,
                                 type = "出库托盘数",
@@ -70,7 +70,7 @@ namespace Mirodor.Application.Query.Implements {
             } else {
                 switch (statisticsType) {
                     case "day":
-                        temp = (await schema.Select(r => new { name = r.BEGIN_DATE, GOODS_NAME = r.GOODS_NAME, value = Function.Count(r.BEGIN_DATE) })).Select(r => {
+                        outboundCounts = (await schema.Select(r => new { name = r.BEGIN_DATE, GOODS_NAME = r.GOODS_NAME, value = Function.Count(r.BEGIN_DATE) })).Select(r => {
                             return new {
                                 name = r.name,
                                 type = $"{r.GOODS_NAME}出库托盘数",
@@ -80,7 +80,7 @@ namespace Mirodor.Application.Query.Implements {
                         break;
 
                     case "week":
-                        temp = (await schema.Select(r => new { name = r.BEGIN_WEEK, GOODS_NAME = r.GOODS_NAME, value = Function.Count(r.BEGIN_WEEK) })).Select(r => {
+                        outboundCounts = (await schema.Select(r => new { name = r.BEGIN_WEEK, GOODS_NAME = r.GOODS_NAME, value = Function.Count(r.BEGIN_WEEK) })).Select(r => {
                             return new {
                                 name = r.name,
                                 type = $"{r.GOODS_NAME}出库托盘数",
@@ -90,7 +90,7 @@ namespace Mirodor.Application.Query.Implements {
                         break;
 
                     case "month":
-                        temp = (await schema.Select(r => new { name = r.BEGIN_MONTH, GOODS_NAME = r.GOODS_NAME, value = Function.Count(r.BEGIN_MONTH) })).Select(r => {
+                        outboundCounts = (await schema.Select(r => new { name = r.BEGIN_MONTH, GOODS_NAME = r.GOODS_NAME, value = Function.Count(r.BEGIN_MONTH) })).Select(r => {
                             return new {
                                 name = r.name,
                                 type = $"{r.GOODS_NAME}出库托盘数",
@@ -101,25 +101,25 @@ namespace Mirodor.Application.Query.Implements {
                 }
             }
 
-            List<RecordStatisticsData> softResult = new();
-            foreach (var n in temp) {
-                if (softResult.Where(r => r.Name == n.type).Count() == 0) {
+            List<RecordStatisticsData> xBarData = new();
+            foreach (var n in outboundCounts) {
+                if (xBarData.Where(r => r.Name == n.type).Count() == 0) {
                     RecordStatisticsData item = new() {
                         Name = n.type,
                         Data = new int[xDates.Count]
                     };
                     for (int i = 0; i < xDates.Count; i++) {
-                        IEnumerable<dynamic> items = temp.Where(r => r.type == n.type && r.name == xDates[i]);
+                        IEnumerable<dynamic> items = outboundCounts.Where(r => r.type == n.type && r.name == xDates[i]);
                         if (items.Count() > 0) {
                             if (items.First().value != null) {
                                 item.Data[i] = Convert.ToInt32(items.First().value);
                             }
                         }
                     }
-                    softResult.Add(item);
+                    xBarData.Add(item);
                 }
             }
-            return softResult;
+            return xBarData;
         }
     }
 }

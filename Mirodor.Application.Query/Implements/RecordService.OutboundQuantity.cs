@@ -83,10 +83,10 @@ namespace Mirodor.Application.Query.Implements
                         }
                 }
             }
-            var arrayList = new List<RecordStatisticsData>();
+            var xBarData = new List<RecordStatisticsData>();
             foreach (var n in data)
             {
-                if (arrayList.Where(i => i.Name == n.type).Count() == 0)
+                if (xBarData.Where(i => i.Name == n.type).Count() == 0)
                 {
                     RecordStatisticsData recordStatisticsData = new RecordStatisticsData();
                     recordStatisticsData.Name = n.type;
@@ -102,11 +102,11 @@ namespace Mirodor.Application.Query.Implements
                             }
                         }
                     }
-                    arrayList.Add(recordStatisticsData);
+                    xBarData.Add(recordStatisticsData);
                 }
 
             }
-            return arrayList;
+            return xBarData;
         }
     }
 }
