@@ -45,12 +45,12 @@ namespace Mirodor.Application.Query.Implements
                     foreach (var pcba in inLinePcbaSub)
                     {
                         var schema = _database.From<T_PATH_STATUS>().Where(r => r.TV_ID == pcba.TV_ID).Where(r => r.OPERATE_CODE == "1650021").OrderBy(r => r.OPERATE_TIME, Order.Desc);
-                        T_PATH_STATUS? readQuery = await schema.SingleAsync();
-                        if (readQuery == null)
+                        T_PATH_STATUS? pathStatus = await schema.SingleAsync();
+                        if (pathStatus == null)
                         {
                             continue;
                         }
-                        TimeSpan timeString = DateTime.Now - Convert.ToDateTime(readQuery.OPERATE_TIME);
+                        TimeSpan timeString = DateTime.Now - Convert.ToDateTime(pathStatus.OPERATE_TIME);
                         dynamic d = new
                         {
                             pcba = pcba,

@@ -43,7 +43,7 @@ namespace Mirodor.Application.Query.Implements
 			DateTime? inboundTo, DateTime? inventoryFrom, DateTime? inventoryTo, bool? overdue, bool? enabled, bool? excludeTask,
 			string sort, int? offset, int? limit, string qualityState, string materialAgeStatus, DateTime? manufacturingDateFrom, DateTime? manufacturingDateTo, string remark, string supplier, string laneway, string workorderNo, string bill)
 		{
-			var temp = await GetStockSchema(area, pallet, palletized, category, code, name, batch,
+			var records = await GetStockSchema(area, pallet, palletized, category, code, name, batch,
 				barcode, cell, qc, inboundFrom, inboundTo, inventoryFrom, inventoryTo, overdue, enabled,
 				excludeTask, qualityState, materialAgeStatus, manufacturingDateFrom, manufacturingDateTo, remark, supplier, laneway, workorderNo, bill
 			).Sort<V_STORAGE_LIST, Stock>(
@@ -53,7 +53,7 @@ namespace Mirodor.Application.Query.Implements
 			).Page(
 				offset, limit
 			).Select();
-			return temp.Sum(r => r.QTY);
+			return records.Sum(r => r.QTY);
 		}
 
 		public async Task<IEnumerable<Stock>> GetStockList
@@ -175,14 +175,14 @@ namespace Mirodor.Application.Query.Implements
 
 		public async Task<decimal> GetRecordListQtySum(int[] area, int[] category, string code, string name, string batch, string[] transaction, string barcode, string cell, string original, string destination, DateTime? beginFrom, DateTime? beginTo, DateTime? endFrom, DateTime? endTo, string sort, int? offset, int? limit, string bill, string slTarget, string orderInfo)
 		{
-			var temp = await GetRecordSchema(area, category, code, name, batch, transaction, barcode, cell, original, destination, beginFrom, beginTo, endFrom, endTo, bill, slTarget, orderInfo).Sort<V_RECORD_LIST, Record>(
+			var records = await GetRecordSchema(area, category, code, name, batch, transaction, barcode, cell, original, destination, beginFrom, beginTo, endFrom, endTo, bill, slTarget, orderInfo).Sort<V_RECORD_LIST, Record>(
 				sort, _mapper
 			).OrderBy(
 				r => r.RECORD_ID, Order.Desc
 			).Page(
 				offset, limit
 			).Select();
-			return temp.Sum(r => r.QTY);
+			return records.Sum(r => r.QTY);
 		}
 
 		private ISchema<V_RECORD_LIST> GetRecordSchema(int[] area, int[] category, string code, string name, string batch, string[] transaction, string barcode, string cell, string original, string destination, DateTime? beginFrom, DateTime? beginTo, DateTime? endFrom, DateTime? endTo, string bill, string slTarget, string orderInfo)

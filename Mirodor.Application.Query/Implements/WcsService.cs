@@ -51,9 +51,9 @@ namespace Mirodor.Application.Query.Implements
         {           
             // BEGIN_TIME descending is applied after the caller's sort. Paging comes last, so it
             // cuts the already sorted result.
-            var queryable = await GetInstructionSchema(warehouse, direction, function, device, barcode, state, beginFrom, beginTo, endFrom, endTo).Sort<Infrastructure.Database.Repository.Default.Entities.V_IO_CONTROL, Instruction>(sort, _mapper).OrderBy(c => c.BEGIN_TIME, Order.Desc).Page(offset, limit).Select();
+            var entities = await GetInstructionSchema(warehouse, direction, function, device, barcode, state, beginFrom, beginTo, endFrom, endTo).Sort<Infrastructure.Database.Repository.Default.Entities.V_IO_CONTROL, Instruction>(sort, _mapper).OrderBy(c => c.BEGIN_TIME, Order.Desc).Page(offset, limit).Select();
             
-            return _mapper.Map<IEnumerable<Instruction>>(queryable);
+            return _mapper.Map<IEnumerable<Instruction>>(entities);
         }
 
         #endregion
