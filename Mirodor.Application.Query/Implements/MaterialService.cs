@@ -48,9 +48,8 @@ namespace Mirodor.Application.Query.Implements
         public async Task<IEnumerable<Category>> GetCategorys()
         {
             var classes = await _database.From<T_GOODS_CLASS>().Select();
-            var categorys = _mapper.Map<IEnumerable<Category>>(classes);
 
-            return categorys;
+            return _mapper.Map<IEnumerable<Category>>(classes);
         }
 
         /// <summary>
@@ -70,7 +69,7 @@ namespace Mirodor.Application.Query.Implements
         /// </summary>
         public async Task<int> GetMaterialCount(string? code, string? name, string? group, int[]? category)
         {
-            dynamic result = await GetMaterialSchema(code, name, group, category).Single(g => new { Count = Mirodor.Infrastructure.Database.Function.Count(g.GOODS_ID) });
+            var result = await GetMaterialSchema(code, name, group, category).Single(g => new { Count = Mirodor.Infrastructure.Database.Function.Count(g.GOODS_ID) });
 
             return result.Count;
         }
@@ -104,7 +103,7 @@ namespace Mirodor.Application.Query.Implements
         /// </summary>
         public async Task<int> GetSafetyCount(string? code, string? name, int? warehouse)
         {
-            dynamic result = await GetSafetySchema(code, name, warehouse).Single(s => new { Count = Mirodor.Infrastructure.Database.Function.Count(s.SAFETY_ID) });
+            var result = await GetSafetySchema(code, name, warehouse).Single(s => new { Count = Mirodor.Infrastructure.Database.Function.Count(s.SAFETY_ID) });
 
             return result.Count;
         }

@@ -32,12 +32,7 @@ namespace Mirodor.Application.Query.Implements
         }
         public async Task<IEnumerable<InterfaceRecord>> GetInterfaceRecordList(string direction, string method, string requestNo, string barcode, string result, DateTime? beginTimeFrom, DateTime? beginTimeTo, DateTime? endTimeFrom, DateTime? endTimeTo, string sort, int? offset, int? limit)
         {
-            var properties = new Dictionary<string, string>
-            {
-
-            };
-
-            return _mapper.Map<IEnumerable<InterfaceRecord>>(await GetInterfaceRecordSchema(direction, method, requestNo, barcode, result, beginTimeFrom, beginTimeTo, endTimeFrom, endTimeTo).Sort<T_INTERFACE_RECORD, InterfaceRecord>(sort, _mapper).OrderBy(r => r.START_TIME, Order.DESC).OrderBy(r => r.ID, Order.DESC).Page(offset, limit).Select());
+            return _mapper.Map<IEnumerable<InterfaceRecord>>(await GetInterfaceRecordSchema(direction, method, requestNo, barcode, result, beginTimeFrom, beginTimeTo, endTimeFrom, endTimeTo).Sort<T_INTERFACE_RECORD, InterfaceRecord>(sort, _mapper).OrderBy(r => r.START_TIME, Order.Desc).OrderBy(r => r.ID, Order.Desc).Page(offset, limit).Select());
         }
         private ISchema<T_INTERFACE_RECORD> GetInterfaceRecordSchema(string direction, string method, string requestNo, string barcode, string result, DateTime? beginTimeFrom, DateTime? beginTimeTo, DateTime? endTimeFrom, DateTime? endTimeTo)
         {
@@ -72,12 +67,7 @@ namespace Mirodor.Application.Query.Implements
         /// </summary>
         public async Task<IEnumerable<ApiRecord>> GetApiRecordList(string userName, string method, string controlerName, DateTime? requestTimeFrom, DateTime? requestTimeTo, string sort, int? offset, int? limit)
         {
-            var properties = new Dictionary<string, string>
-            {
-
-            };
-
-            return _mapper.Map<IEnumerable<ApiRecord>>(await GetApiRecordSchema(userName, method, controlerName, requestTimeFrom, requestTimeTo).Sort<V_API_RECORD, ApiRecord>(sort, _mapper).OrderBy(r => r.ID, Order.DESC).Page(offset, limit).Select());
+            return _mapper.Map<IEnumerable<ApiRecord>>(await GetApiRecordSchema(userName, method, controlerName, requestTimeFrom, requestTimeTo).Sort<V_API_RECORD, ApiRecord>(sort, _mapper).OrderBy(r => r.ID, Order.Desc).Page(offset, limit).Select());
         }
         /// <summary>
         /// API查询
@@ -102,8 +92,6 @@ namespace Mirodor.Application.Query.Implements
             var xDates = new List<string>();
             List<RecordStatisticsData> inDataList = new List<RecordStatisticsData>();
             List<RecordStatisticsData> outDataList = new List<RecordStatisticsData>();
-            TimeSpan pickTimeFrom = new TimeSpan(startTimeFrom.Hour, startTimeFrom.Minute, startTimeFrom.Second);
-            TimeSpan pickTimeTo = new TimeSpan(endTimeTo.Hour, endTimeTo.Minute, (endTimeTo.Hour == 23 && endTimeTo.Minute == 59) ? 59 : 0); 
             DateTime requestTimeFrom = startTimeFrom;
             DateTime requestTimeTo = endTimeTo;
             #region 获取xDates
@@ -296,7 +284,7 @@ namespace Mirodor.Application.Query.Implements
             var reslutQuery = "SELECT 0 as Single,sum(case when success_count=0 then 1 else 0 end) as Error, 0 as Spare,  sum( count ) as count,0 as Batch from(" +
                    "SELECT STR_TO_DATE(DATE_FORMAT(r.REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") Date , sum(success) success_count ,count(1) count  from T_INTERFACE_RECORD r " +
                    "where REQUEST_NO ='Received' and DIRECTION = '0'   " + createTimeWhereQuery(requestTimeFrom, requestTimeTo, bAC, pickTimeFrom, pickTimeTo) +
-                   "and STR_TO_DATE(DATE_FORMAT(r.REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") in ('" + string.Join("','", Array.ConvertAll(xDates.ToArray(), input => (object)input?.Replace("\\", "\\\\").Replace("'", "''"))) + "') " +
+                   "and STR_TO_DATE(DATE_FORMAT(r.REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") in ('" + string.Join("','", Array.ConvertAll(xDates.ToArray(), input => input?.Replace("\\", "\\\\").Replace("'", "''"))) + "') " +
                    "group by   STR_TO_DATE(DATE_FORMAT(r.REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") ,r.REQUEST_NO,r.DIRECTION ,r.RESULT" +
                    ") as a   ";
             var result = (await _database.Query<dynamic>(reslutQuery)).FirstOrDefault();
@@ -459,7 +447,7 @@ namespace Mirodor.Application.Query.Implements
             var reslutQuery = "SELECT    0 as Single,sum(case when success_count=0 then 1 else 0 end) as Error, 0 as Spare,  sum( count ) as count,0 as Batch from(" +
                     "SELECT STR_TO_DATE(DATE_FORMAT(REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") Date, sum(success) success_count , count(1) count from T_INTERFACE_RECORD r " +
                    "where REQUEST_NO !='Received' and DIRECTION = '1'  " + createTimeWhereQuery(requestTimeFrom, requestTimeTo, bAC, pickTimeFrom, pickTimeTo) +
-                  "and STR_TO_DATE(DATE_FORMAT(REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") in ('" + string.Join("','", Array.ConvertAll(xDates.ToArray(), input => (object)input?.Replace("\\", "\\\\").Replace("'", "''"))) + "') " +
+                  "and STR_TO_DATE(DATE_FORMAT(REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") in ('" + string.Join("','", Array.ConvertAll(xDates.ToArray(), input => input?.Replace("\\", "\\\\").Replace("'", "''"))) + "') " +
                    "  group by STR_TO_DATE(DATE_FORMAT(REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\"),r.REQUEST_NO,r.DIRECTION,r.RESULT" +
                    ") as a   ";
             var result = (await _database.Query<dynamic>(reslutQuery)).FirstOrDefault();
@@ -603,13 +591,7 @@ namespace Mirodor.Application.Query.Implements
         /// </summary>
         public async Task<IEnumerable<ErrFeedback>> GetErrfeedbackList(string method, string requestNo, string barcode, string[] result, DateTime? beginTimeFrom, DateTime? beginTimeTo, DateTime? endTimeFrom, DateTime? endTimeTo, string sort, int? offset, int? limit)
         {
-            var properties = new Dictionary<string, string>
-            {
-
-
-            };
-
-            return _mapper.Map<IEnumerable<ErrFeedback>>(await GetErrFeedbackSchema(method, requestNo, barcode, result, beginTimeFrom, beginTimeTo, endTimeFrom, endTimeTo).Sort<T_ERROR_FEEDBACK, ErrFeedback>(sort, _mapper).OrderBy(r => r.START_TIME, Order.ASC).OrderBy(r => r.ID, Order.ASC).Page(offset, limit).Select());
+            return _mapper.Map<IEnumerable<ErrFeedback>>(await GetErrFeedbackSchema(method, requestNo, barcode, result, beginTimeFrom, beginTimeTo, endTimeFrom, endTimeTo).Sort<T_ERROR_FEEDBACK, ErrFeedback>(sort, _mapper).OrderBy(r => r.START_TIME, Order.Asc).OrderBy(r => r.ID, Order.Asc).Page(offset, limit).Select());
         }
 
         /// <summary>

@@ -44,13 +44,13 @@ namespace Mirodor.Application.Query.Implements
                     var inLinePcbaSub = await _database.From<T_TV_BASE>().Where(o => o.PROD_LINE == i && o.MIN_NO == j && o.PCBA_RFID != null).Select();
                     foreach (var pcba in inLinePcbaSub)
                     {
-                        var schema = _database.From<T_PATH_STATUS>().Where(r => r.TV_ID == pcba.TV_ID).Where(r => r.OPERATE_CODE == "1650021").OrderBy(r => r.OPERATE_TIME, Order.DESC);
-                        T_PATH_STATUS? readQuery = await schema.SingleAsync();
-                        if (readQuery == null)
+                        var schema = _database.From<T_PATH_STATUS>().Where(r => r.TV_ID == pcba.TV_ID).Where(r => r.OPERATE_CODE == "1650021").OrderBy(r => r.OPERATE_TIME, Order.Desc);
+                        T_PATH_STATUS? pathStatus = await schema.SingleAsync();
+                        if (pathStatus == null)
                         {
                             continue;
                         }
-                        TimeSpan timeString = DateTime.Now - Convert.ToDateTime(readQuery.OPERATE_TIME);
+                        TimeSpan timeString = DateTime.Now - Convert.ToDateTime(pathStatus.OPERATE_TIME);
                         dynamic d = new
                         {
                             pcba = pcba,
@@ -172,13 +172,13 @@ isnull(CreateUsrId,'-') as CreateUsrId FROM  T_SCRIPT_GOAL where IS_DOWNLOAD is 
                 .Where(r => r.AREA_ID != 300000)
                 .Where(r => r.GOODS_ID != 5 && r.GOODS_ID != 9)
                 .GroupBy(r => r.GOODS_NAME)
-                .OrderBy(r => r.GOODS_NAME, Order.ASC);
+                .OrderBy(r => r.GOODS_NAME, Order.Asc);
 
             if (bQC)
             {
                 //如果是进入待检
                 stockSchema = stockSchema.GroupBy(r => r.GOODS_STATUS);
-                stockSchema = stockSchema.OrderBy(r => r.GOODS_STATUS, Order.ASC);
+                stockSchema = stockSchema.OrderBy(r => r.GOODS_STATUS, Order.Asc);
             }
 
             IEnumerable<dynamic> stockData;
@@ -188,7 +188,7 @@ isnull(CreateUsrId,'-') as CreateUsrId FROM  T_SCRIPT_GOAL where IS_DOWNLOAD is 
                 stockData = (await stockSchema.Select(r => new { r.GOODS_NAME, r.GOODS_STATUS, value = Function.Sum(r.QTY) })).Select(r =>
                     new
                     {
-                        name = ((string)r.GOODS_NAME).Contains("托盘") ? $"{r.GOODS_NAME}数量" : $"{r.GOODS_STATUS}{r.GOODS_NAME}EA",
+                        name = r.GOODS_NAME.Contains("托盘") ? $"{r.GOODS_NAME}数量" : $"{r.GOODS_STATUS}{r.GOODS_NAME}EA",
                         value = r.value
                     });
 
@@ -199,7 +199,7 @@ isnull(CreateUsrId,'-') as CreateUsrId FROM  T_SCRIPT_GOAL where IS_DOWNLOAD is 
                 stockData = (await stockSchema.Select(r => new { r.GOODS_NAME, value = Function.Sum(r.QTY) })).Select(r =>
                     new
                     {
-                        name = ((string)r.GOODS_NAME).Contains("托盘") ? $"{r.GOODS_NAME}数量" : $"{r.GOODS_NAME}EA",
+                        name = r.GOODS_NAME.Contains("托盘") ? $"{r.GOODS_NAME}数量" : $"{r.GOODS_NAME}EA",
                         value = r.value
                     });
             }

@@ -44,7 +44,7 @@ namespace Mirodor.Application.Query.Implements
             .Where((m, n) => m.ITEM_CODE == "goodsAgeStatus")
             .GroupBy((m, n) => m.ITEM_LIST_NAME)
             .GroupBy((m, n) => m.ITEM_LIST_CODE)
-            .OrderBy((m, n) => m.ITEM_LIST_CODE, Order.Descending)
+            .OrderBy((m, n) => m.ITEM_LIST_CODE, Order.Desc)
             .Select((m, n) => new { name = m.ITEM_LIST_NAME, value = Function.Count(n.STORAGE_ID) });
 
             var goodsTypeSchema = _database.From<V_STORAGE_LIST>().Lock(Lock.NoLock);
@@ -249,7 +249,7 @@ namespace Mirodor.Application.Query.Implements
 
             var colorList = blockList.Select(r => new { text = $"{r.STOCK_BARCODE}-{r.START_CELL_NAME}-{r.MANAGE_REMARK}" });
 
-            object data = new
+            return new
             {
                 goodsAgeStatusList = goodsAgeStatusList,
                 goodsTypeList = goodsTypeList,
@@ -265,7 +265,6 @@ namespace Mirodor.Application.Query.Implements
                 alarm = new { type = "报警", count = colorList.Count() },
                 colorList=colorList
             };
-            return (data);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Mirodor.Application.Query.Implements
     {
         public async Task<IEnumerable<RecordStatisticsData>> RecordStatistics(DateTime requestTimeFrom, DateTime requestTimeTo, string statisticsType, bool bAC,List<string> xDates)
         {
-            var q = this._database.From<V_RECORD_LIST>().Lock(Infrastructure.Database.Lock.READ_UNCOMMITTED)
+            var q = this._database.From<V_RECORD_LIST>().Lock(Lock.ReadUncommitted)
                 .Where((r) => r.BEGIN_TIME >= requestTimeFrom && r.BEGIN_TIME <= requestTimeTo)
                 .Where((r) => r.RECORD_TYPE == "ApplyOut" || r.RECORD_TYPE == "PalletOut")
                 .Where((r) => r.GOODS_ID != 5 && r.GOODS_ID != 9);
@@ -83,10 +83,10 @@ namespace Mirodor.Application.Query.Implements
                         }
                 }
             }
-            var arrayList = new List<RecordStatisticsData>();
+            var xBarData = new List<RecordStatisticsData>();
             foreach (var n in data)
             {
-                if (arrayList.Where(i => i.Name == n.type).Count() == 0)
+                if (xBarData.Where(i => i.Name == n.type).Count() == 0)
                 {
                     RecordStatisticsData recordStatisticsData = new RecordStatisticsData();
                     recordStatisticsData.Name = n.type;
@@ -102,11 +102,11 @@ namespace Mirodor.Application.Query.Implements
                             }
                         }
                     }
-                    arrayList.Add(recordStatisticsData);
+                    xBarData.Add(recordStatisticsData);
                 }
 
             }
-            return arrayList;
+            return xBarData;
         }
     }
 }
