@@ -92,6 +92,8 @@ namespace Mirodor.Application.Query.Implements
             var xDates = new List<string>();
             List<RecordStatisticsData> inDataList = new List<RecordStatisticsData>();
             List<RecordStatisticsData> outDataList = new List<RecordStatisticsData>();
+            TimeSpan pickTimeFrom = new TimeSpan(startTimeFrom.Hour, startTimeFrom.Minute, startTimeFrom.Second);
+            TimeSpan pickTimeTo = new TimeSpan(endTimeTo.Hour, endTimeTo.Minute, (endTimeTo.Hour == 23 && endTimeTo.Minute == 59) ? 59 : 0); 
             DateTime requestTimeFrom = startTimeFrom;
             DateTime requestTimeTo = endTimeTo;
             #region 获取xDates

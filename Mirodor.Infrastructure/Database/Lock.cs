@@ -6,9 +6,7 @@ namespace Mirodor.Infrastructure.Database
     public enum Lock
     {
         NoLock,
-        Nolock = NoLock,
         ReadUncommitted,
-        READ_UNCOMMITTED = ReadUncommitted,
         TABLOCK,
         WITH_UR
     }

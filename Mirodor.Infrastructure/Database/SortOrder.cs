@@ -6,10 +6,6 @@ namespace Mirodor.Infrastructure.Database
     public enum SortOrder
     {
         Asc = 0,
-        Desc = 1,
-        ASC = Asc,
-        DESC = Desc,
-        Ascending = Asc,
-        Descending = Desc
+        Desc = 1
     }
 }

@@ -158,12 +158,12 @@ public class DatabaseTests : IClassFixture<DbTestFixture>
         Assert.Equal("1:10:1 2:12.5:2 5:2:1", string.Join(" ", groups.Select(g => $"{g.CLASS_ID}:{g.value:0.##}:{g.n}")));
         // The projection's grouping does not stay on the schema.
         Assert.Equal(4, (await schema.Single(r => new { Count = Function.Count(r.ID) })).Count);
-        var byClass = await _db.From<DBTEST_ITEM>().GroupBy(r => r.CLASS_ID).OrderBy(r => r.CLASS_ID, SortOrder.DESC).Select(r => new { r.CLASS_ID, n = Function.Count(r.ID) });
+        var byClass = await _db.From<DBTEST_ITEM>().GroupBy(r => r.CLASS_ID).OrderBy(r => r.CLASS_ID, SortOrder.Desc).Select(r => new { r.CLASS_ID, n = Function.Count(r.ID) });
         Assert.Equal("5:1 2:2 1:1 :1", string.Join(" ", byClass.Select(g => $"{g.CLASS_ID}:{g.n}")));
 
         var joined = _db.From<DBTEST_ITEM, DBTEST_LINE>();
         joined.Join(Join.Inner, (i, l) => l.ITEM_ID == i.ID);
-        var perItem = await joined.Where((i, l) => l.CODE != "X").GroupBy((i, l) => i.NAME).OrderBy((i, l) => i.NAME, SortOrder.Descending)
+        var perItem = await joined.Where((i, l) => l.CODE != "X").GroupBy((i, l) => i.NAME).OrderBy((i, l) => i.NAME, SortOrder.Desc)
             .Select((i, l) => new { name = i.NAME, value = Function.Count(l.LINE_ID) });
         Assert.Equal("apricot:1 apple:2", string.Join(" ", perItem.Select(p => $"{p.name}:{p.value}")));
 
