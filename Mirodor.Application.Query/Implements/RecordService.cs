@@ -283,13 +283,13 @@ namespace Mirodor.Application.Query.Implements
                         SpareCount = int.Parse(r.SpareCount.ToString())
                     })
                    );
-            var reslutQuery = "SELECT 0 as Single,sum(case when success_count=0 then 1 else 0 end) as Error, 0 as Spare,  sum( count ) as count,0 as Batch from(" +
+            var resultQuery = "SELECT 0 as Single,sum(case when success_count=0 then 1 else 0 end) as Error, 0 as Spare,  sum( count ) as count,0 as Batch from(" +
                    "SELECT STR_TO_DATE(DATE_FORMAT(r.REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") Date , sum(success) success_count ,count(1) count  from T_INTERFACE_RECORD r " +
                    "where REQUEST_NO ='Received' and DIRECTION = '0'   " + createTimeWhereQuery(requestTimeFrom, requestTimeTo, bAC, pickTimeFrom, pickTimeTo) +
                    "and STR_TO_DATE(DATE_FORMAT(r.REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") in ('" + string.Join("','", Array.ConvertAll(xDates.ToArray(), input => input?.Replace("\\", "\\\\").Replace("'", "''"))) + "') " +
                    "group by   STR_TO_DATE(DATE_FORMAT(r.REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") ,r.REQUEST_NO,r.DIRECTION ,r.RESULT" +
                    ") as a   ";
-            var result = (await _database.Query<dynamic>(reslutQuery)).FirstOrDefault();
+            var result = (await _database.Query<dynamic>(resultQuery)).FirstOrDefault();
             // 收集数据
             var data = xDates.GroupJoin(statistics
                       , o => o
@@ -446,13 +446,13 @@ namespace Mirodor.Application.Query.Implements
                         SpareCount = int.Parse(r.SpareCount.ToString())
                     })
                    );
-            var reslutQuery = "SELECT    0 as Single,sum(case when success_count=0 then 1 else 0 end) as Error, 0 as Spare,  sum( count ) as count,0 as Batch from(" +
+            var resultQuery = "SELECT    0 as Single,sum(case when success_count=0 then 1 else 0 end) as Error, 0 as Spare,  sum( count ) as count,0 as Batch from(" +
                     "SELECT STR_TO_DATE(DATE_FORMAT(REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") Date, sum(success) success_count , count(1) count from T_INTERFACE_RECORD r " +
                    "where REQUEST_NO !='Received' and DIRECTION = '1'  " + createTimeWhereQuery(requestTimeFrom, requestTimeTo, bAC, pickTimeFrom, pickTimeTo) +
                   "and STR_TO_DATE(DATE_FORMAT(REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\") in ('" + string.Join("','", Array.ConvertAll(xDates.ToArray(), input => input?.Replace("\\", "\\\\").Replace("'", "''"))) + "') " +
                    "  group by STR_TO_DATE(DATE_FORMAT(REQUEST_TIME," + getDATEFORMATquery(statisticsType) + "),\"" + getSTRquery(statisticsType) + "\"),r.REQUEST_NO,r.DIRECTION,r.RESULT" +
                    ") as a   ";
-            var result = (await _database.Query<dynamic>(reslutQuery)).FirstOrDefault();
+            var result = (await _database.Query<dynamic>(resultQuery)).FirstOrDefault();
 
             // 收集数据
             var data = xDates.GroupJoin(statistics

@@ -15,26 +15,26 @@ namespace Mirodor.Application.Query.Implements
 
         public async Task<object> Statistics(int? area)
         {
-            int tempArae = 0;
+            int tempArea = 0;
             if (area != null)
             {
 
-                tempArae = area.Value;
+                tempArea = area.Value;
 
                 if (area == 8 || area == 7)
                 {
-                    tempArae = 6;
+                    tempArea = 6;
                 }
                 if (area == 3 || area == 2)
                 {
-                    tempArae = 1;
+                    tempArea = 1;
                 }
             }
 
             var goodsAgeStatusSchema = _database.From<V_SYS_ITEM_LIST, V_STORAGE_LIST>();
             if (area != null && (area == 2 || area == 7))
             {
-                goodsAgeStatusSchema.Join(Join.Inner, (m, n) => n.AGE_STATUS == m.ITEM_LIST_CODE && n.AREA_ID == tempArae && (n.CLASS_ID == 2 || n.CLASS_ID == 3));
+                goodsAgeStatusSchema.Join(Join.Inner, (m, n) => n.AGE_STATUS == m.ITEM_LIST_CODE && n.AREA_ID == tempArea && (n.CLASS_ID == 2 || n.CLASS_ID == 3));
             }
             else
             {
@@ -50,7 +50,7 @@ namespace Mirodor.Application.Query.Implements
             var goodsTypeSchema = _database.From<V_STORAGE_LIST>().Lock(Lock.NoLock);
             if (area != null && (area == 2 || area == 7))
             {
-                goodsTypeSchema.Where(r => r.AREA_ID == tempArae);
+                goodsTypeSchema.Where(r => r.AREA_ID == tempArea);
             }
             var goodsTypeList = await goodsTypeSchema
                 .Where(r => (r.CLASS_ID == 2 || r.CLASS_ID == 3) && (r.AREA_ID == 1 || r.AREA_ID == 6)).GroupBy(r => r.GOODS_NAME).OrderBy(r => r.GOODS_NAME)
@@ -59,7 +59,7 @@ namespace Mirodor.Application.Query.Implements
             var cellSchema = _database.From<T_WH_CELL>().Lock(Lock.NoLock);
             if (area != null)
             {
-                cellSchema.Where(r => r.AREA_ID == tempArae);
+                cellSchema.Where(r => r.AREA_ID == tempArea);
             }
             var r_wh_cell = await cellSchema.Where(r => r.CELL_TYPE == "Cell" && r.CELL_FLAG == true && r.RUN_STATUS != "Disabled").GroupBy(r => r.CELL_LANEWAY).OrderBy(r => r.CELL_LANEWAY)
                  .Select(r => new { name = r.CELL_LANEWAY, max = Function.Count(r.CELL_LANEWAY) });
@@ -67,7 +67,7 @@ namespace Mirodor.Application.Query.Implements
             var cellFullSchema = _database.From<T_WH_CELL>().Lock(Lock.NoLock);
             if (area != null)
             {
-                cellFullSchema.Where(r => r.AREA_ID == tempArae);
+                cellFullSchema.Where(r => r.AREA_ID == tempArea);
             }
             var cell_full = await cellFullSchema.Where(r => r.CELL_TYPE == "Cell" && r.CELL_STATUS != "Empty" && r.CELL_FLAG == true && r.RUN_STATUS != "Disabled")
                 .GroupBy(r => r.CELL_LANEWAY).OrderBy(r => r.CELL_LANEWAY)
@@ -216,7 +216,7 @@ namespace Mirodor.Application.Query.Implements
             var itemSchema = _database.From<V_STORAGE_LIST>().Lock(Lock.NoLock);
             if (area != null && (area == 2 || area == 7))
             {
-                itemSchema.Where(r => r.AREA_ID == tempArae);
+                itemSchema.Where(r => r.AREA_ID == tempArea);
             }
             var item_v1 = await itemSchema
                   .Where(r => (r.CLASS_ID == 2 || r.CLASS_ID == 3)&&(r.AREA_ID==1 || r.AREA_ID == 6))

@@ -20,18 +20,18 @@ namespace Mirodor.Application.Query.Implements {
         /// 统计首页24小时数据,03:00之前查询前1天的数据，03:00之后查询当天的数据
         /// </summary>
         public async Task<object> GetDashboard(int? area) {
-            var tempArae = area ?? 0;
+            var tempArea = area ?? 0;
             var manage_his_xAxis_data = new string[8];//24小时走势图x轴标签
             var itemList = await db.Schema<V_SYS_ITEM_LIST, V_STORAGE_LIST>().MapTo()
-                .Join<V_STORAGE_LIST>((a, b) => a.ITEM_NO == b.ITEM_NO, inv => tempArae == 0 || inv.AREA_ID == tempArae)
+                .Join<V_STORAGE_LIST>((a, b) => a.ITEM_NO == b.ITEM_NO, inv => tempArea == 0 || inv.AREA_ID == tempArea)
                 .Query<V_SYS_ITEM_LIST>();
-            var storageList = await db.Schema<V_STORAGE_LIST>().MapTo().WhereIf(tempArae > 0, storage => storage.AREA_ID == tempArae)
+            var storageList = await db.Schema<V_STORAGE_LIST>().MapTo().WhereIf(tempArea > 0, storage => storage.AREA_ID == tempArea)
                 .Query();
             var view5sWarnNum = storageList.Where(storage => (storage as V_STORAGE_LIST).STOCK_DATE.ToDateTime(default).IsEarly(DateTime.Now.AddMonths(5)))?.Count();
 
-            var cellOccupancyNum = await db.Schema<T_WH_CELL>().WhereIf(tempArae > 0, cell => cell.AREA_ID == tempArae).WhereIf(true, cell => cell.LOCK_STATUS == "1" || cell.CELL_STATUS == "1")
+            var cellOccupancyNum = await db.Schema<T_WH_CELL>().WhereIf(tempArea > 0, cell => cell.AREA_ID == tempArea).WhereIf(true, cell => cell.LOCK_STATUS == "1" || cell.CELL_STATUS == "1")
                 .Count();
-            var cellAllNum = await db.Schema<T_WH_CELL>().WhereIf(tempArae > 0, cell => cell.AREA_ID == tempArae)
+            var cellAllNum = await db.Schema<T_WH_CELL>().WhereIf(tempArea > 0, cell => cell.AREA_ID == tempArea)
                 .Count();
 
             List<int[]> indList = new List<int[]>() { };
